@@ -607,5 +607,27 @@ namespace SolteVan.PortalParser
             }
         }
 
+        public override bool IsPlaylistQueryString(string url)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// True only for an absolute address whose host is in Addresses and whose path holds
+        /// /content/; an address that cannot be parsed gives false.
+        /// </summary>
+        public override bool IsVideoQueryString(string queryString)
+        {
+            try
+            {
+                Uri address = new Uri(queryString);
+                return ParserInformation.Addresses.Contains(address.Host)
+                    && queryString.Contains("/content/");
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }

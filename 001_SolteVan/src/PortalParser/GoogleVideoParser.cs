@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 using SolteVan.Representations;
 using SolteVan.Common;
-using SolteVan.BugReport;
 using SolteVan.VideoSites1;
 
 namespace SolteVan.PortalParser

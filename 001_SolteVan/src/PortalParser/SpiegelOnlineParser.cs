@@ -423,6 +423,18 @@ namespace SolteVan.PortalParser
             return extensionFile;
         }
 
+        protected override string[] getPlaylistSearchRegexPattern()
+        {
+            List<string> pattern = new List<string>();
+
+            return pattern.ToArray();
+        }
+
+        protected override QueryString getPlaylistSearchQueryString(string searchTerm, int pageNumberOrOffset, int results)
+        {
+            throw new SolteVan.Representations.PlaylistNotSupportException();
+        }
+
         public override PlaylistSearchResult2 getPlaylistSearchResult(string searchTerm, int resultCount)
         {
             throw new SolteVan.Representations.PlaylistNotSupportException();

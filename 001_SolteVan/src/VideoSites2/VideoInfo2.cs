@@ -39,6 +39,12 @@ namespace SolteVan.VideoSites2
         }
 
         #endregion Property: Duration
+        #region Property: Cookie
+        /// <summary>
+        /// The session cookies the download of this video needs; null when it needs none.
+        /// </summary>
+        public virtual System.Net.CookieContainer Cookie { get; set; }
+        #endregion Property: Cookie
 
         #region Public Methods
 

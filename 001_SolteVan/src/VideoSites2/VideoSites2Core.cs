@@ -7,7 +7,6 @@ using System.Xml.XPath;
 using System.Diagnostics;
 using System.Xml;
 using System.Reflection;
-using SolteVan.VideoSites2.VideoSiteParsers;
 using SolteVan.Representations;
 
 namespace SolteVan.VideoSites2

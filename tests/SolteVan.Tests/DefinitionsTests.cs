@@ -1,0 +1,65 @@
+using System.IO;
+using SolteVan.VideoSites2;
+using VideoSites;
+using Xunit;
+
+namespace SolteVan.Tests
+{
+    [Collection("Library")]
+    public class DefinitionsTests
+    {
+        private static readonly string[] ParserNames =
+        {
+            "YouTube", "Vimeo", "Dailymotion", "MyVideo", "Clipfish", "Sevenload", "Metacafe", "MySpace",
+            "BlipTV", "GoogleVideo", "YahooVideo", "NicoVideo", "FC2", "Spike", "MTV", "ARD", "Arte",
+            "DasErste", "DreiSat", "HausgemachtTV", "KabelEins", "MDR", "NTV", "SF", "SWR",
+            "SpiegelOnline", "WDR", "ZDF"
+        };
+
+        [Fact]
+        public void CoreInitLoadsEveryParserFromTheFallbackDefinitions()
+        {
+            VideoSites2Core core = new VideoSites2Core();
+
+            Assert.True(core.Init());
+            foreach (string name in ParserNames)
+            {
+                Assert.True(ParserManager.Instance.ContainsKey(name), name);
+            }
+            Assert.True(File.Exists(Path.Combine(TestEnvironment.DefinitionsFolder, "PortalDefinitions.xml")));
+        }
+
+        [Fact]
+        public void PortalIsResolvedByItsUrl()
+        {
+            Assert.Equal("YouTube", ParserSettings.Instance.GetParserInformationByUrl("http://www.youtube.com/watch?v=abc").ParserName);
+            Assert.Equal(string.Empty, ParserSettings.Instance.GetParserInformationByUrl("http://www.unknown.example/").ParserName);
+
+            Assert.Equal("2.0.0.0", new CFlvFinder().Version);
+            Assert.Equal("2.0.0.0", new CLookUpSite("http://www.youtube.com").Version);
+            Assert.Equal("YouTubeParser", VideoSiteParserBase2.CreateParserInstance(ParserSettings.Instance.GetParserInformationByUrl("http://www.youtube.com")).GetType().Name);
+            Assert.Equal("UnknownParser", VideoSiteParserBase2.CreateParserInstance(ParserSettings.Instance.GetParserInformationByUrl("http://www.unknown.example")).GetType().Name);
+        }
+
+        [Fact]
+        public void DeveloperDefinitionsBesideTheFileAreUsedInstead()
+        {
+            ParserSettings settings = new ParserSettings();
+            Assert.True(settings.LoadSettings());
+            string devPath = Path.Combine(TestEnvironment.DefinitionsFolder, "PortalDefinitions.devxml");
+            File.WriteAllText(devPath,
+                "<PortalDefinitionList category=\"Dev\"><Portal id=\"77\" parser=\"Vimeo\" displayName=\"Dev\" baseHostAddress=\"http://dev.vimeo.example\" canSearch=\"true\" canDownload=\"true\" active=\"true\" supportsPlaylists=\"false\" maxParallelDownloads=\"1\" charSet=\"UTF-8\">" +
+                "<HostAddresses><Host url=\"dev.vimeo.example\"/></HostAddresses><SupportedProtocols><Protocol name=\"HTTP\"/></SupportedProtocols><SupportedContent><Content type=\"Video\"/></SupportedContent></Portal></PortalDefinitionList>");
+            try
+            {
+                Assert.True(settings.LoadSettings());
+                Assert.Equal("Vimeo", settings.GetParserInformationByUrl("http://dev.vimeo.example/1").ParserName);
+                Assert.Equal(string.Empty, settings.GetParserInformationByUrl("http://www.youtube.com/").ParserName);
+            }
+            finally
+            {
+                File.Delete(devPath);
+            }
+        }
+    }
+}
