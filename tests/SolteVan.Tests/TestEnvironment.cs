@@ -1,20 +1,28 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
+using PortalWeb;
 using Xunit;
 
 namespace SolteVan.Tests
 {
     /// <summary>
     /// Points the definitions folder (ApplicationData under Mono) at a temporary directory and
-    /// routes every web request through a loopback proxy, so no test reaches the network.
+    /// routes every web request through the stand-in portal web (stubs/PortalWeb), started here
+    /// in-process on a free loopback port, so no test reaches the network. Its own certificate is
+    /// the only one trusted for the HTTPS tunnels.
     /// The library keeps its settings and parsers in singletons: every test class joins the
     /// "Library" collection, which makes them run one after another in this environment.
     /// </summary>
     public sealed class TestEnvironment
     {
         public static readonly string ConfigFolder;
+
+        /// <summary>The stand-in portal web every request goes through.</summary>
+        public static readonly PortalServer Server;
+
+        /// <summary>The videos the stand-in renders its pages from.</summary>
+        public static readonly Catalogue Catalogue;
 
         static TestEnvironment()
         {
@@ -23,12 +31,13 @@ namespace SolteVan.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigFolder);
             Environment.SetEnvironmentVariable("HOME", ConfigFolder);
 
-            // A loopback port that nobody listens on: requests fail at once.
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/", false);
+            Catalogue = Catalogue.LoadDefault();
+            Server = new PortalServer(Catalogue);
+            Server.Start(0);
+            WebRequest.DefaultWebProxy = new WebProxy(Server.ProxyAddress, false);
+            string thumbprint = Server.Certificate.Thumbprint;
+            ServicePointManager.ServerCertificateValidationCallback =
+                (sender, certificate, chain, errors) => certificate != null && new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate).Thumbprint == thumbprint;
         }
 
         /// <summary>The folder the library builds from Company and Product.</summary>
