@@ -1,0 +1,66 @@
+using System.Linq;
+using System.Net;
+using System.Text;
+using PortalWeb;
+using SolteVan.VideoSites2;
+using VideoSites;
+using Xunit;
+
+namespace SolteVan.Tests
+{
+    /// <summary>
+    /// Every portal against the stand-in portal web: one row per portal in each theory.
+    /// </summary>
+    [Collection("Library")]
+    public class PortalTests
+    {
+        /// <summary>
+        /// The app's search (ctrlMediaSearch.ParseVideoSites): CLookUpSite with the site the app passes,
+        /// AnalyzeResults, then CFlvFinder on the first link gives a URL whose bytes the stand-in serves.
+        /// </summary>
+        [Theory]
+        [InlineData("http://www.youtube.com", "YouTube", "cat")]
+        [InlineData("http://www.myvideo.de", "MyVideo", "cat")]
+        [InlineData("http://de.sevenload.com", "Sevenload", "cat")]
+        public void AppSearchListsTheMatchingEntriesAndTheFirstLinkDownloads(string site, string portal, string term)
+        {
+            string[] expected = TestEnvironment.Catalogue.Search(portal, term).Select(v => v.Title).ToArray();
+            CLookUpSite lookUp = new CLookUpSite(site);
+
+            lookUp.AnalyzeResults(term, 3);
+
+            Assert.Equal(3, lookUp.titles.Distinct().Count());
+            Assert.All(lookUp.titles, title => Assert.Contains(title, expected));
+            Assert.Equal(3, lookUp.links.Length);
+            CFlvFinder finder = new CFlvFinder();
+            Assert.Equal(CFlvFinder.QueryResult.LinkFound, finder.GetVideoUrl(lookUp.links[0]));
+            Assert.Equal(lookUp.titles[0], finder.FlashVideoTitle);
+            byte[] bytes = new WebClient().DownloadData(finder.FlashVideoUrl);
+            Assert.Contains(lookUp.titles[0], Encoding.UTF8.GetString(bytes));
+        }
+
+        /// <summary>
+        /// Through the core: search by parser name, resolve the first hit; its title comes from the
+        /// catalogue and it has at least one download link.
+        /// </summary>
+        [Theory]
+        [InlineData("YouTube", "cat")]
+        [InlineData("MyVideo", "cat")]
+        [InlineData("Sevenload", "cat")]
+        public void CoreSearchesByParserNameAndResolvesTheFirstHit(string parser, string term)
+        {
+            VideoSites2Core core = new VideoSites2Core();
+            Assert.True(core.Init());
+            string[] titles = TestEnvironment.Catalogue.Search(parser, term).Select(v => v.Title).ToArray();
+
+            VideoSearchResult2 result = core.SearchVideosByPortal(parser, term, 2, false);
+
+            Assert.Null(result.Exception);
+            Assert.NotEmpty(result.Videos);
+            VideoItemResult2 item = core.GetVideoItemResult(result.Videos[0]);
+            Assert.Equal(VideoItemExtractionResult2.ContentFound, item.ExtractionResult);
+            Assert.Contains(item.VideoItem.Title, titles);
+            Assert.NotEmpty(item.VideoItem.Videos);
+        }
+    }
+}
