@@ -22,6 +22,14 @@ namespace SolteVan.Tests
         [InlineData("http://www.youtube.com", "YouTube", "cat")]
         [InlineData("http://www.myvideo.de", "MyVideo", "cat")]
         [InlineData("http://de.sevenload.com", "Sevenload", "cat")]
+        [InlineData("http://www.vimeo.com", "Vimeo", "cat")]
+        [InlineData("http://www.dailymotion.com", "Dailymotion", "cat")]
+        [InlineData("http://www.clipfish.de", "Clipfish", "cat")]
+        [InlineData("http://www.metacafe.com", "Metacafe", "cat")]
+        [InlineData("http://www.blip.tv", "BlipTV", "cat")]
+        [InlineData("http://video.google.de", "GoogleVideo", "cat")]
+        [InlineData("http://video.yahoo.com", "YahooVideo", "cat")]
+        [InlineData("http://www.ifilm.com", "Spike", "cat")]
         public void AppSearchListsTheMatchingEntriesAndTheFirstLinkDownloads(string site, string portal, string term)
         {
             string[] expected = TestEnvironment.Catalogue.Search(portal, term).Select(v => v.Title).ToArray();
@@ -47,6 +55,14 @@ namespace SolteVan.Tests
         [InlineData("YouTube", "cat")]
         [InlineData("MyVideo", "cat")]
         [InlineData("Sevenload", "cat")]
+        [InlineData("Vimeo", "cat")]
+        [InlineData("Dailymotion", "cat")]
+        [InlineData("Clipfish", "cat")]
+        [InlineData("Metacafe", "cat")]
+        [InlineData("BlipTV", "cat")]
+        [InlineData("GoogleVideo", "cat")]
+        [InlineData("YahooVideo", "cat")]
+        [InlineData("Spike", "cat")]
         public void CoreSearchesByParserNameAndResolvesTheFirstHit(string parser, string term)
         {
             VideoSites2Core core = new VideoSites2Core();
