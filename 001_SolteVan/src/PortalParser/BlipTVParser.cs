@@ -235,7 +235,7 @@ namespace SolteVan.PortalParser
                                 item.ThumbnailUrl = collection[i].Groups["VideoThumbnail"].Value;
                                 item.Title = prepareString(collection[i].Groups["Title"].Value);
                                 item.VideoPageURL = string.Format("{0}{1}", base.ParserInformation.BaseAddress, collection[i].Groups["VideoPageUrl"].Value);
-                                item.EmbeddedCode = base.GenerateEmbeddedCodeForPortal(string.Format("{0}play/{1}", base.ParserInformation.BaseAddress, collection[i].Groups["ID"].Value));
+                                item.EmbeddedCode = base.GenerateEmbeddedCodeForPortal(string.Format("{0}/play/{1}", base.ParserInformation.BaseAddress, collection[i].Groups["ID"].Value));
                                 // A repeated item is taken as the end of new results and ends the
                                 // search successfully, rather than being skipped.
                                 if (result.Videos.Contains(item))

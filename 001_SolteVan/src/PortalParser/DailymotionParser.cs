@@ -425,10 +425,10 @@ namespace SolteVan.PortalParser
             // reads as an empty string rather than failing.
             String videoPatternFormat = String.Concat(
                 "<div[^>]*>\\s*<div[^>]*>\\s*<a\\s*class=\"[^\"]*\"\\s*id=\"(?<", VideoID, ">[^\"]*)\"\\s*href=\"(?<", VideoPageUrl, ">[^\"]*)\"[^>]*>\\s*",
-                "<img\\s*src=\"[^\"]*\"\\s*data-lg=\"[^\"]*\"\\s*data-src=\"(?<", Thumbnail, ">[^\"]*)\"\"\\s*alt=\"(?<", Title, ">[^\"]*)\"[^>]*>\\s*",
+                "<img\\s*src=\"[^\"]*\"\\s*data-lg=\"[^\"]*\"\\s*data-src=\"(?<", Thumbnail, ">[^\"]*)\"\\s*alt=\"(?<", Title, ">[^\"]*)\"[^>]*>\\s*",
                 "(<div[^>]*>\\s*</div>\\s*)?<span[^>]*>\\s*</span>\\s*</a>\\s*<div[^>]*>\\s*</div>\\s*",
                 "<div[^>]*>(?<", Duration, ">[^<]*)</div>\\s*</div>\\s*",
-                "<h[\\d]*[^>]*>\\s*<a[^>]*>[^<]*</a>\\s*(<span[^>]*>\\s*(<span(?<", HDLogo, ">class=\"hd_logo)?[^>]*>\\s*</span>\\s*)*\\s*</span>\\s*)?",
+                "<h[\\d]*[^>]*>\\s*<a[^>]*>[^<]*</a>\\s*(<span[^>]*>\\s*(<span\\s*(?<", HDLogo, ">class=\"hd_logo)?[^>]*>\\s*</span>\\s*)*\\s*</span>\\s*)?",
                 "</h[\\d]*>\\s*<div[^>]*>\\s*<div[^>]*>(?<", Description, ">[^<]*)</div>\\s*</div>\\s*",
                 "(<div[^>]*>\\s*(<span[^>]*>[^<]*</span>\\s*)*\\s*</div>\\s*)?",
                 "<div[^>]*>\\s*<div[^>]*>\\s*<div[^>]*>\\s*<div[^>]*>\\s*<div[^>]*>\\s*</div>\\s*</div>\\s*</div>\\s*",
