@@ -295,7 +295,7 @@ namespace SolteVan
 
         public string GetWorkingPortalDefinitionXml()
         {
-            string path = this.GetPortalDefinitionsLocalPath();
+            string path = this.DevelopPortalDefinitionsExists() ? this.GetDeveloperPortalDefinitionLocalPath() : this.GetPortalDefinitionsLocalPath();
 
             string retValue;
             if (!String.IsNullOrEmpty(path) && File.Exists(path))

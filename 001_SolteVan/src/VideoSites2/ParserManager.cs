@@ -472,7 +472,7 @@ namespace SolteVan.VideoSites2
         /// <returns>XML-File as string</returns>
         public string GetWorkingPortalDefinitionXml()
         {
-            string filePath = GetPortalDefinitionsLocalPath();
+            string filePath = DevelopPortalDefinitionsExists() ? GetDeveloperPortalDefinitionLocalPath() : GetPortalDefinitionsLocalPath();
             if (!String.IsNullOrEmpty(filePath) && File.Exists(filePath))
             {
                 using (StreamReader streamReader = File.OpenText(filePath))

@@ -26,9 +26,9 @@ namespace SolteVan.VideoSites2 {
         }
 
         /// <summary>
-        /// This one sets Duration only, so EndTime stays at DateTime.MinValue.
+        /// This one stamps EndTime like the one above and sets Duration.
         /// </summary>
-        public VideoSearchEndedEventArgs2(TimeSpan duration) {
+        public VideoSearchEndedEventArgs2(TimeSpan duration) : this() {
             Duration = duration;
         }       
     }

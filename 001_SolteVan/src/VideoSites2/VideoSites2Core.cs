@@ -679,9 +679,9 @@ namespace SolteVan.VideoSites2
             finally
             {
                 VideoSearchEndedEventArgs2 dm = new VideoSearchEndedEventArgs2();
-                // EndTime comes from the new event args, so Duration covers the whole run across
+                // EndTime comes from the new event args, so Duration (on the result and the event args) covers the whole run across
                 // all parsers, including the time spent in event handlers.
-                res.Duration = dm.EndTime - mainDm.StartTime;
+                dm.Duration = res.Duration = dm.EndTime - mainDm.StartTime;
                 OnVideoSearchEnded(dm);
             }
             return res;
