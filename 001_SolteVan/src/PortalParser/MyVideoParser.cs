@@ -473,6 +473,7 @@ namespace SolteVan.PortalParser
                                 OnPlaylistSearchProgress(args);
                                 if (CancelPlaylistSearch || args.Cancel)
                                 {
+                                    CancelPlaylistSearch = false;
                                     result.Duration = DateTime.Now - searchStart;
                                     OnPlaylistSearchStopped(new ParserPlaylistSearchStoppedEventArgs2(result));
                                     return result;

@@ -503,6 +503,7 @@ namespace SolteVan.PortalParser
                             this.OnPlaylistSearchProgress(progressEventArgs);
                             if (this.CancelPlaylistSearch || progressEventArgs.Cancel)
                             {
+                                this.CancelPlaylistSearch = false;
                                 playlistSearchResult.Duration = DateTime.Now - started;
                                 this.OnPlaylistSearchStopped(new ParserPlaylistSearchStoppedEventArgs2(playlistSearchResult));
                                 return playlistSearchResult;

@@ -504,6 +504,7 @@ namespace SolteVan.PortalParser
                                 OnPlaylistSearchProgress(progArg);
                                 if (CancelPlaylistSearch || progArg.Cancel)
                                 {
+                                    CancelPlaylistSearch = false;
                                     result.Duration = DateTime.Now - StartTime;
                                     OnPlaylistSearchStopped(new ParserPlaylistSearchStoppedEventArgs2(result));
 
