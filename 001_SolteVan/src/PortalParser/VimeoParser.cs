@@ -439,6 +439,8 @@ namespace SolteVan.PortalParser
                             searchResult.ThumbnailUrl = matches[i].Groups["ThumbnailUrl"].Value;
                             searchResult.Title = prepareString(matches[i].Groups["Title"].Value);
                             searchResult.Description = prepareString(matches[i].Groups["Description"].Value);
+                            searchResult.Duration = matches[i].Groups["Duration"].Value;
+                            searchResult.Views = matches[i].Groups["Views"].Value;
                             // The optional HD group is empty when the button text is missing, so
                             // an empty value means the entry is not HD.
                             searchResult.IsHQ = !string.IsNullOrEmpty(matches[i].Groups["HD"].Value);

@@ -237,7 +237,7 @@ namespace SolteVan.PortalParser
                         resolution = new Resolution2(640, 360);
                         break;
                     case 44:
-                        resolution = new Resolution2(854, 470);
+                        resolution = new Resolution2(854, 480);
                         break;
                     case 45:
                         resolution = new Resolution2(1280, 720);
