@@ -190,7 +190,7 @@ namespace SolteVan.PortalParser
 
                     if(host.EndsWith("ardfs/"))
                     {
-                        host = host + "ardfs/";
+                        host = host + "ardfs";
                     }                 
 
                     // An empty host means the second argument is already a complete URL.

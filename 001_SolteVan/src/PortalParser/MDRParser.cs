@@ -97,9 +97,8 @@ namespace SolteVan.PortalParser
 		protected override QueryString getVideoSearchQueryString(string searchTerm, int pageNumberOrOffset, int results, bool SearchHDOnly)
 		{
 			QueryString searchString = new QueryString();
-			// The trailing '?' is part of the address; Data is the query part joined to it by the
-			// request helper.
-			searchString.Address = String.Format("{0}/mediathek/suche/mediatheksuche102.html?", ParserInformation.BaseAddress);
+			// Data is the query part; QueryString joins it to the address with its own '?'.
+			searchString.Address = String.Format("{0}/mediathek/suche/mediatheksuche102.html", ParserInformation.BaseAddress);
 			// The search term is inserted without URL encoding, so characters such as '&' or
 			// spaces reach the server as typed. Paging starts at 1.
 			searchString.Data = String.Format("q={0}&type=video&page={1}", searchTerm, pageNumberOrOffset);
@@ -247,11 +246,11 @@ namespace SolteVan.PortalParser
 									// add videoInfo object to videoItem
 									videoItem.Videos.Add(videoInfo);
 								}
-
-								// retrieving playable urls failed
-								if (videoItem.Videos.Count == 0)
-									results.ExtractionResult = VideoItemExtractionResult2.UnknownError;
 							}
+
+							// retrieving playable urls failed
+							if (videoItem.Videos.Count == 0)
+								results.ExtractionResult = VideoItemExtractionResult2.UnknownError;
 						}
 						// assets not found
 						else

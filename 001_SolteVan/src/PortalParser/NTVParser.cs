@@ -153,7 +153,7 @@ namespace SolteVan.PortalParser
                     {
                         modus = modusMatch.Groups["Modus"].Value;
                     }
-                    if (modus != "live" || modus != "eventfeed")
+                    if (modus != "live" && modus != "eventfeed")
                     {
                         rtmpServerPath = String.Format(rtmpServerPath, "/ntv{0}");
                     }
