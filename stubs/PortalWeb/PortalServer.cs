@@ -117,15 +117,18 @@ namespace PortalWeb
             return Media(request) ?? PortalResponse.NotFound();
         }
 
-        /// <summary>/media/{portal}/{id}.{ext} on any host: a small body derived from the entry.</summary>
+        /// <summary>
+        /// /media/{portal}/{id}.{ext} on any host (folders between portal and file are allowed, for
+        /// parsers that cut the address into folders): a small body derived from the entry.
+        /// </summary>
         private PortalResponse Media(PortalRequest request)
         {
             string[] parts = request.Path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length != 3 || parts[0] != "media")
+            if (parts.Length < 3 || parts[0] != "media")
             {
                 return null;
             }
-            string file = PortalRequest.Decode(parts[2]);
+            string file = PortalRequest.Decode(parts[parts.Length - 1]);
             int dot = file.IndexOf('.');
             string id = dot < 0 ? file : file.Substring(0, dot);
             string extension = dot < 0 ? string.Empty : file.Substring(dot).ToLowerInvariant();
