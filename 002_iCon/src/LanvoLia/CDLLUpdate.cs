@@ -18,7 +18,7 @@ namespace LanvoLia
       
         string    sUpdateIniPath;
         string    sPath;
-        string   sDLLVersion;
+        protected string sDLLVersion;
 
         public void Init(string sAppManufacturer, string  sAppName, string sAppUpdateIniUrl, string  sAppUpdateIniID)
         {

@@ -2776,6 +2776,101 @@ using Freedb2;
         {
         }
 
+        // create the media player through its licensing class factory, as MediaReveal creates
+        // its engine; the audio page creates its player here too
+        internal static HDX4MediaPlayer2.HDX4MediaPlayer2Impl CreatePlayer()
+        {
+            IClassFactory2 classFact = CoGetClassObject(typeof(HDX4MediaPlayer2.HDX4MediaPlayer2Impl).GUID,
+                                                        CLSCTX.CLSCTX_INPROC_SERVER,
+                                                        IntPtr.Zero,
+                                                        typeof(IClassFactory2).GUID) as IClassFactory2;
+            string sLicKey = classFact.RequestLicKey(0);
+            Guid IID_IUnknown = new Guid("00000000-0000-0000-C000-000000000046");
+            return classFact.CreateInstanceLic(null, null, IID_IUnknown, sLicKey) as HDX4MediaPlayer2.HDX4MediaPlayer2Impl;
+        }
+
+        // create media player and its video output
+        private void CreatePlayerWindow()
+        {
+            // A player still open is closed first, so only one plays at a time.
+            ClosePlayerWindow();
+            oPlayer = CreatePlayer();
+
+            // The player draws into a WinForms picture box, hosted in the cut view while that is
+            // open and else in the preview area.
+            if (host != null)
+            {
+                borderPlayer.Child = null;
+                borderCutPlayer.Child = null;
+                host.Dispose();
+            }
+            picBox = new System.Windows.Forms.PictureBox();
+            picBox.BackColor = System.Drawing.Color.Black;
+            host = new System.Windows.Forms.Integration.WindowsFormsHost();
+            host.Child = picBox;
+            Border borderOutput = borderPlayer;
+            if (gridCut.Visibility == Visibility.Visible)
+            {
+                borderOutput = borderCutPlayer;
+            }
+            else
+            {
+                this.gridPlayer.Visibility = Visibility.Visible;
+            }
+            borderOutput.Child = host;
+            picBoxHwnd = picBox.Handle;
+            oPlayer.SetVideoWindow(picBoxHwnd);
+            oPlayer.SetWindowSize((int)borderOutput.ActualWidth, (int)borderOutput.ActualHeight);
+
+            if (playerTimer == null)
+            {
+                playerTimer = new System.Windows.Threading.DispatcherTimer();
+                playerTimer.Interval = TimeSpan.FromMilliseconds(500);
+                playerTimer.Tick += new EventHandler(playerTimer_Tick);
+            }
+            playerTimer.Start();
+        }
+
+        private System.Windows.Threading.DispatcherTimer playerTimer = null;
+
+        // show the play position on the slider of the open view and in the main window
+        private void playerTimer_Tick(object sender, EventArgs e)
+        {
+            if (oPlayer == null)
+            {
+                playerTimer.Stop();
+                return;
+            }
+            // While a slider is dragged, its value is the user's.
+            if (bPositionChanged)
+            {
+                return;
+            }
+            double dPosition = 0.0;
+            double dDuration = 0.0;
+            try
+            {
+                dPosition = oPlayer.GetPlayPosition();
+                dDuration = oPlayer.GetDuration();
+            }
+            catch
+            {
+                return;
+            }
+            Slider sliderPosition = mainWindow.playerPosSlider;
+            if (gridCut.Visibility == Visibility.Visible)
+            {
+                sliderPosition = sliderCutPlayer;
+            }
+            if (dDuration > 0.0)
+            {
+                sliderPosition.Maximum = dDuration;
+            }
+            sliderPosition.Value = dPosition;
+            int iSeconds = (int)dPosition;
+            mainWindow.playerInfoPosition.Text = String.Format("{0:D2} : {1:D2} : {2:D2}", iSeconds / 3600, iSeconds / 60 % 60, iSeconds % 60);
+        }
+
         // close media player video output
         private void ClosePlayerWindow()
         {
@@ -3088,7 +3183,7 @@ using Freedb2;
                     }
                     else if (headerClicked.Column == lvResolutionHeader)
                     {
-                        header = "FileResolution";
+                        header = "FileScreensize";
                     }
                     else if (headerClicked.Column == lvFPSHeader)
                     {
