@@ -26,6 +26,7 @@ namespace HDX4MediaConverter2
         internal int Title = -1;
         internal double StartSec;
         internal double StopSec = -1.0;
+        internal volatile bool Cancelled;
 
         public void SetProfile(string xml)
         {
@@ -66,8 +67,8 @@ namespace HDX4MediaConverter2
 
         private readonly Queue<CHDX4MediaConverterJobImpl> jobs = new Queue<CHDX4MediaConverterJobImpl>();
         private readonly object sync = new object();
-        private Thread worker;
-        private volatile bool bStop;
+        private bool bRunning;
+        private CHDX4MediaConverterJobImpl current;
 
         public event EncStartEventHandler OnEncStart;
         public event EncProgressEventHandler OnEncProgress;
@@ -90,12 +91,13 @@ namespace HDX4MediaConverter2
         {
             lock (sync)
             {
-                if (worker != null && worker.IsAlive)
+                // A run in progress takes the newly queued jobs too.
+                if (bRunning)
                 {
                     return;
                 }
-                bStop = false;
-                worker = new Thread(RunJobs);
+                bRunning = true;
+                Thread worker = new Thread(RunJobs);
                 worker.IsBackground = true;
                 worker.Start();
             }
@@ -103,10 +105,13 @@ namespace HDX4MediaConverter2
 
         public void EncStop()
         {
-            bStop = true;
             lock (sync)
             {
                 jobs.Clear();
+                if (current != null)
+                {
+                    current.Cancelled = true;
+                }
             }
         }
 
@@ -117,11 +122,14 @@ namespace HDX4MediaConverter2
                 CHDX4MediaConverterJobImpl job;
                 lock (sync)
                 {
+                    current = null;
                     if (jobs.Count == 0)
                     {
+                        bRunning = false;
                         return;
                     }
                     job = jobs.Dequeue();
+                    current = job;
                 }
                 RunJob(job);
             }
@@ -141,7 +149,7 @@ namespace HDX4MediaConverter2
                     long done = 0;
                     int lastPercent = 0;
                     int read;
-                    while (!bStop && (read = input.Read(buffer, 0, buffer.Length)) > 0)
+                    while (!job.Cancelled && (read = input.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         output.Write(buffer, 0, read);
                         done += read;
