@@ -66,6 +66,9 @@ namespace iCon
             // Is always generated
             InitializeComponent();
 
+            // The list's ItemsSource is bound to its data context: the download queue
+            listViewDownload.DataContext = new DownloadData.FlashVideoData();
+
             // Get the main window reference
             mainWindow = Application.Current.MainWindow as Window1;
 
