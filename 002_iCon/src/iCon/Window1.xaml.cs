@@ -189,6 +189,8 @@ namespace iCon {
             {
                 refreshRegistrationDialog(regState);
             }
+            //--Licence notifier with the remaining demo days
+            new WindowLicNotifier(oRegSys.RemainingDemoDays).Show();
             //--Check Support Tools
             CVideoSitesFinder oWatcher = new CVideoSitesFinder();
             oWatcher.CheckVideoSitesDLL(g_sAppCompany, g_sAppTitle);
