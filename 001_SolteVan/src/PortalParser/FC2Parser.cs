@@ -463,6 +463,7 @@ namespace SolteVan.PortalParser
 
             sr = new StreamReader(dataStream);
             page = sr.ReadToEnd();
+            response.Close();
 
             // Only the cookies matter here. The page that was read is discarded.
             return cookies;
@@ -540,6 +541,7 @@ namespace SolteVan.PortalParser
             httpWebRequest.CookieContainer = cookies;
             HttpWebResponse otj = (HttpWebResponse)httpWebRequest.GetResponse();
             string otjstr = new StreamReader(otj.GetResponseStream()).ReadToEnd().ToString();
+            otj.Close();
 
             return otjstr;
         }
