@@ -47,6 +47,14 @@ namespace SolteVan.Tests
         [InlineData("YouTube", "cat")]
         [InlineData("MyVideo", "cat")]
         [InlineData("Sevenload", "cat")]
+        [InlineData("MySpace", "cat")]
+        [InlineData("NicoVideo", "cat")]
+        [InlineData("FC2", "cat")]
+        [InlineData("MTV", "cat")]
+        [InlineData("ARD", "cat")]
+        [InlineData("Arte", "cat")]
+        [InlineData("DasErste", "cat")]
+        [InlineData("DreiSat", "cat")]
         public void CoreSearchesByParserNameAndResolvesTheFirstHit(string parser, string term)
         {
             VideoSites2Core core = new VideoSites2Core();
