@@ -47,6 +47,15 @@ namespace SolteVan.Tests
         [InlineData("YouTube", "cat")]
         [InlineData("MyVideo", "cat")]
         [InlineData("Sevenload", "cat")]
+        [InlineData("HausgemachtTV", "cat")]
+        [InlineData("KabelEins", "cat")]
+        [InlineData("MDR", "cat")]
+        [InlineData("NTV", "cat")]
+        [InlineData("SF", "cat")]
+        [InlineData("SWR", "cat")]
+        [InlineData("SpiegelOnline", "cat")]
+        [InlineData("WDR", "cat")]
+        [InlineData("ZDF", "cat")]
         public void CoreSearchesByParserNameAndResolvesTheFirstHit(string parser, string term)
         {
             VideoSites2Core core = new VideoSites2Core();
