@@ -9,8 +9,8 @@ using System.Xml.Linq;
 namespace PortalWeb
 {
     /// <summary>
-    /// Search list (page number from 1, 2 a page, one item per line), video page and the
-    /// avCustom XML. The search term comes as q (or ?q, when the address ends in "??q=").
+    /// Search list (page number from 1, 2 a page, one item per line: the parser's greedy
+    /// "&lt;img.*src" would merge items on one line), video page and the avCustom XML.
     /// </summary>
     public sealed class MDRPortal : Portal
     {
@@ -51,7 +51,7 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            string term = request.Query["q"] ?? request.Query["?q"];
+            string term = request.Query["q"];
             int page;
             int.TryParse(request.Query["page"], out page);
             StringBuilder html = new StringBuilder("<html><body><ul class=\"results\">\n");
