@@ -71,6 +71,15 @@ namespace SolteVan.Tests
         [InlineData("Arte", "cat")]
         [InlineData("DasErste", "cat")]
         [InlineData("DreiSat", "cat")]
+        [InlineData("HausgemachtTV", "cat")]
+        [InlineData("KabelEins", "cat")]
+        [InlineData("MDR", "cat")]
+        [InlineData("NTV", "cat")]
+        [InlineData("SF", "cat")]
+        [InlineData("SWR", "cat")]
+        [InlineData("SpiegelOnline", "cat")]
+        [InlineData("WDR", "cat")]
+        [InlineData("ZDF", "cat")]
         public void CoreSearchesByParserNameAndResolvesTheFirstHit(string parser, string term)
         {
             VideoSites2Core core = new VideoSites2Core();
