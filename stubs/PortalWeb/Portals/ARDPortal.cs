@@ -46,15 +46,8 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["s"] ?? string.Empty;
-            int page, size;
-            if (!int.TryParse(request.Query["goto"], out page))
-            {
-                page = 1;
-            }
-            if (!int.TryParse(request.Query["detail"], out size))
-            {
-                size = 2;
-            }
+            int page = QueryNumber(request, "goto", 1);
+            int size = QueryNumber(request, "detail", 2);
             StringBuilder html = new StringBuilder();
             html.Append("<html><head><title>ARD Mediathek - Suche</title></head><body>\n<ul class=\"mt-box-list\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, size))

@@ -59,15 +59,8 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["q"] ?? string.Empty;
-            int page, size;
-            if (!int.TryParse(request.Query["pageNr"], out page))
-            {
-                page = 1;
-            }
-            if (!int.TryParse(request.Query["itemsPerPage"], out size))
-            {
-                size = 2;
-            }
+            int page = QueryNumber(request, "pageNr", 1);
+            int size = QueryNumber(request, "itemsPerPage", 2);
             StringBuilder html = new StringBuilder();
             html.Append("<div id=\"searchResults\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, size))
@@ -77,7 +70,7 @@ namespace PortalWeb
                     "<div class=\"result\"><div class=\"info\"><h2><a href=\"{0}\">{1}</a></h2><p>{2}</p><p class=\"views\">{3} Aufrufe</p><div class=\"rateContainer\"></div></div>"
                     + "<div class=\"video\"><div class=\"thumbnailContainer\"><div class=\"hover\"><img src=\"/img/play.png\"><img src=\"/img/shadow.png\"></div><div class=\"duration_thumbnail\">{4}</div>"
                     + "<a href=\"{0}\"><img alt=\"{1}\" class=\"thumbnail\" width=\"120\" height=\"68\" src=\"/media/{5}/{6}.jpg\"/></a><div class=\"videoHover\"><p class=\"teaserText\">{7}</p></div></div></div></div>\n",
-                    PagePath(v), title, v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), v.Views, Time(v),
+                    PagePath(v), title, v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), v.Views, Clock(v.Duration),
                     Name, Uri.EscapeDataString(v.Id), WebUtility.HtmlEncode(v.Description));
             }
             html.Append("</div>");
@@ -127,17 +120,12 @@ namespace PortalWeb
 
         private static string PagePath(Video v)
         {
-            return "/de/videos/" + Regex.Replace(v.Title.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-') + "-" + Uri.EscapeDataString(v.Id) + ".html";
+            return "/de/videos/" + Slug(v.Title, true) + "-" + Uri.EscapeDataString(v.Id) + ".html";
         }
 
         private static string XmlUrl(Video v, string language)
         {
             return "http://" + BaseHost + "/de/player/" + Uri.EscapeDataString(v.Id) + (language == null ? string.Empty : "-" + language) + ".xml";
-        }
-
-        private static string Time(Video v)
-        {
-            return (v.Duration / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (v.Duration % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace PortalWeb
             if (request.Path == "/search/get_episode_results")
             {
                 int page;
-                if (!int.TryParse(request.Query["page"] ?? "1", NumberStyles.None, CultureInfo.InvariantCulture, out page))
+                if (!TryPage(request, out page))
                 {
                     return null;
                 }
@@ -45,12 +45,6 @@ namespace PortalWeb
                 return v == null ? null : PortalResponse.Xml(Feed(request.Host, v));
             }
             return null;
-        }
-
-        /// <summary>HD when the entry runs two minutes or more: the feed then also offers a 720p file.</summary>
-        private static bool IsHd(Video v)
-        {
-            return v.Duration >= 120;
         }
 
         private PortalResponse SearchPage(string host, IList<Video> hits, int page)
@@ -92,7 +86,7 @@ namespace PortalWeb
         /// <summary>/user/title-words-ID: the parser takes the ID from the digits after the last '-'.</summary>
         private static string PagePath(Video v)
         {
-            return "/" + Uri.EscapeDataString(v.Uploader) + "/" + Regex.Replace(v.Title.ToLowerInvariant(), "[^a-z]+", "-").Trim('-') + "-" + v.Id;
+            return "/" + Uri.EscapeDataString(v.Uploader) + "/" + Slug(v.Title, false) + "-" + v.Id;
         }
 
         private static string EpisodeGuid(Video v)

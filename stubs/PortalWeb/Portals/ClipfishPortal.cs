@@ -58,7 +58,7 @@ namespace PortalWeb
             foreach (Video v in Catalogue.Page(hits, page - 1, PageSize))
             {
                 string title = WebUtility.HtmlEncode(v.Title);
-                string href = "/video/" + v.Id + "/" + Slug(v.Title) + "/";
+                string href = "/video/" + v.Id + "/" + Slug(v.Title, false) + "/";
                 html.Append("<li style=\"\" id=\"cf_").Append(v.Id).Append("\"><div style=\"\"><div class=\"liz_cf-video-list-item-image\">")
                     .Append("<a href=\"").Append(href).Append("\" ><img width=\"120\" height=\"90\" src=\"").Append(MediaUrl(host, Name, v, ".jpg"))
                     .Append("\" alt=\"").Append(title).Append("\" title=\"").Append(title).Append("\" /></a></div></div>")
@@ -91,16 +91,6 @@ namespace PortalWeb
                 + "<duration><![CDATA[" + Clock(v.Duration) + "]]></duration>\n"
                 + "<imageurl>" + MediaUrl(host, Name, v, ".jpg") + "</imageurl>\n"
                 + "<filename>" + MediaUrl(host, Name, v, ".mp4") + "</filename>\n</videoinfo>";
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title.ToLowerInvariant(), "[^a-z]+", "-").Trim('-');
-        }
-
-        private static string Clock(int seconds)
-        {
-            return (seconds / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (seconds % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

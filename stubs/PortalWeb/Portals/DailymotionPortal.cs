@@ -51,19 +51,13 @@ namespace PortalWeb
             return null;
         }
 
-        /// <summary>HD when the entry runs two minutes or more.</summary>
-        private static bool IsHd(Video v)
-        {
-            return v.Duration >= 120;
-        }
-
         private PortalResponse SearchPage(string host, IList<Video> hits, int page)
         {
             StringBuilder html = new StringBuilder("<html><head><title>Dailymotion search</title></head><body>\n");
             foreach (Video v in Catalogue.Page(hits, page - 1, PageSize))
             {
                 string title = WebUtility.HtmlEncode(v.Title);
-                html.Append("<div class=\"video\"><div class=\"preview\"><a class=\"preview_link\" id=\"video_x").Append(v.Id).Append("\" href=\"/video/x").Append(v.Id).Append("_").Append(Slug(v.Title)).Append("\">")
+                html.Append("<div class=\"video\"><div class=\"preview\"><a class=\"preview_link\" id=\"video_x").Append(v.Id).Append("\" href=\"/video/x").Append(v.Id).Append("_").Append(Slug(v.Title, false)).Append("\">")
                     .Append("<img src=\"\" data-lg=\"\" data-src=\"").Append(MediaUrl(host, Name, v, ".jpg")).Append("\" alt=\"").Append(title).Append("\">")
                     .Append("<span class=\"play\"></span></a><div></div><div class=\"duration\">").Append(Clock(v.Duration)).Append("</div></div>")
                     .Append("<h3><a>").Append(title).Append("</a><span>").Append(IsHd(v) ? "<span class=\"hd_logo\"></span>" : string.Empty).Append("</span></h3>")
@@ -98,16 +92,6 @@ namespace PortalWeb
         private static string JsonUrl(string url)
         {
             return url.Replace("/", "\\/");
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title.ToLowerInvariant(), "[^a-z]+", "-").Trim('-');
-        }
-
-        private static string Clock(int seconds)
-        {
-            return (seconds / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (seconds % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

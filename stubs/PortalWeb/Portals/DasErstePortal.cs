@@ -45,11 +45,7 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["s"] ?? string.Empty;
-            int page;
-            if (!int.TryParse(request.Query["goto"], out page))
-            {
-                page = 1;
-            }
+            int page = QueryNumber(request, "goto", 1);
             StringBuilder html = new StringBuilder();
             html.Append("<div class=\"boxList\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, PageSize))
@@ -58,7 +54,7 @@ namespace PortalWeb
                     "<a class=\"boxLink\" href=\"{0}\" title=\"{1}\"><span class=\"boxImgContainer\"><img src=\"/media/{2}/{3}.jpg\" alt=\"{4}\" height=\"90\" width=\"160\"/></span>"
                     + "<span class=\"boxDate\">{5}</span><span class=\"boxDuration\">{6} min</span><span class=\"boxTitle\">{7}</span><span class=\"boxDescription\">{8}</span></a>\n",
                     PagePath(v), WebUtility.HtmlEncode(v.Title), Name, Uri.EscapeDataString(v.Id), WebUtility.HtmlEncode(v.Uploader),
-                    v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), Time(v), WebUtility.HtmlEncode(Show(v)), WebUtility.HtmlEncode(v.Description));
+                    v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), Clock(v.Duration), WebUtility.HtmlEncode(Show(v)), WebUtility.HtmlEncode(v.Description));
             }
             html.Append("</div>");
             return PortalResponse.Html(html.ToString());
@@ -71,7 +67,7 @@ namespace PortalWeb
             html.Append("<html><head><title>").Append(WebUtility.HtmlEncode(v.Title)).Append(" - Das Erste Mediathek</title></head><body>\n");
             html.AppendFormat(CultureInfo.InvariantCulture,
                 "<div class=\"box\"><span class=\"boxHeadline\">{0}</span><span class=\"boxSubHeadline\">{1}</span><div class=\"boxInfo\"><span class=\"boxDate\">{2}</span><span class=\"boxTime\">{3} min</span></div><p>{4}</p><span class=\"boxSource\">{5}</span></div>\n",
-                WebUtility.HtmlEncode(Show(v)), WebUtility.HtmlEncode(v.Title), v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), Time(v),
+                WebUtility.HtmlEncode(Show(v)), WebUtility.HtmlEncode(v.Title), v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), Clock(v.Duration),
                 WebUtility.HtmlEncode(v.Description), WebUtility.HtmlEncode(v.Uploader));
             html.Append("<script type=\"text/javascript\">\n");
             html.Append("mediaCollection.addMediaStream(0, 0, \"\", \"").Append(MediaUrl(BaseHost, Name, v, ".flv")).Append("\");\n");
@@ -82,7 +78,7 @@ namespace PortalWeb
 
         private static string PagePath(Video v)
         {
-            return "/suche/" + Uri.EscapeDataString(v.Id) + "_" + Regex.Replace(v.Title.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-') + "/index.html";
+            return "/suche/" + Uri.EscapeDataString(v.Id) + "_" + Slug(v.Title, true) + "/index.html";
         }
 
         /// <summary>The show an entry runs in: its first tag, capitalised.</summary>
@@ -90,11 +86,6 @@ namespace PortalWeb
         {
             string tag = v.Tags.Length > 0 ? v.Tags[0] : v.Uploader;
             return tag.Length == 0 ? tag : char.ToUpperInvariant(tag[0]) + tag.Substring(1);
-        }
-
-        private static string Time(Video v)
-        {
-            return (v.Duration / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (v.Duration % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace PortalWeb
                     "<tr><td class=\"media_result_thumbimg\"><a href=\"/mediathek/?obj={0}\" class=\"media_result_link\"><span class=\"popup\"><img src=\"/media/{1}/{0}.jpg\" alt=\"{2}\" title=\"{2}\"/></span><img src=\"/mediathek/img/play.gif\" alt=\"\"></a></td>"
                     + "<td class=\"media_result_text\"><a href=\"/mediathek/?obj={0}\"><span class=\"icon\"><img src=\"/mediathek/img/video.gif\" alt=\"\"></span><span class=\"title\">{2}</span><br/><span class=\"text\">{3}</span>"
                     + "<span class=\"info\">&nbsp;{4}&nbsp;min, {5}, {6}</span>)</a></td></tr>\n",
-                    id, Name, WebUtility.HtmlEncode(v.Title), WebUtility.HtmlEncode(v.Description), Time(v),
+                    id, Name, WebUtility.HtmlEncode(v.Title), WebUtility.HtmlEncode(v.Description), Clock(v.Duration),
                     v.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), WebUtility.HtmlEncode(v.Uploader));
             }
             html.Append("</table>\n</body></html>");
@@ -91,11 +91,6 @@ namespace PortalWeb
         {
             string asx = "<ASX version=\"3.0\">\n<Entry>\n<Title>" + WebUtility.HtmlEncode(v.Title) + "</Title>\n<Ref href=\"" + MediaUrl(BaseHost, Name, v, ".wmv") + "\" />\n</Entry>\n</ASX>";
             return PortalResponse.Text(asx, "video/x-ms-asf; charset=utf-8");
-        }
-
-        private static string Time(Video v)
-        {
-            return (v.Duration / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (v.Duration % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -82,11 +82,7 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["keyword"] ?? string.Empty;
-            int page;
-            if (!int.TryParse(request.Query["page"], out page))
-            {
-                page = 1;
-            }
+            int page = QueryNumber(request, "page", 1);
             StringBuilder html = new StringBuilder();
             html.Append("<html><head><meta charset=\"utf-8\"><title>FC2 Video</title></head><body>\n<div id=\"video_list\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, PageSize))
@@ -94,7 +90,7 @@ namespace PortalWeb
                 string href = "http://" + BaseHost + "/content/" + Upid(v);
                 string title = WebUtility.HtmlEncode(v.Title);
                 html.AppendFormat("<div class=\"video_list_renew clearfix\"><div class=\"video_info_left\"><div class=\"video_thumb\"><a href=\"{0}\" title=\"{1}\"><img src=\"{2}\" alt=\"\"><div class=\"video_icon\"><div class=\"play\"></div></div></a></div><p class=\"video_time\">Time: {3}</p></div>",
-                    href, title, MediaUrl(BaseHost, Name, v, ".jpg"), Time(v));
+                    href, title, MediaUrl(BaseHost, Name, v, ".jpg"), Clock(v.Duration));
                 html.AppendFormat(CultureInfo.InvariantCulture,
                     "<div class=\"video_info_right\"><h3><a href=\"{0}\">{1}</a></h3><ul class=\"video_info\"><li>Views: {2}</li><li>Comments: {3}</li><li></li></ul><p class=\"video_description\">{4}</p>"
                     + "<ul class=\"video_owner\"><li><img src=\"{5}\" alt=\"\"></li><li class=\"owner\">by <a href=\"http://{6}/member/{7}\">{8}</a></li></ul></div></div><br>\n",
@@ -112,7 +108,7 @@ namespace PortalWeb
             html.Append("<html><head><meta charset=\"utf-8\"><title>").Append(WebUtility.HtmlEncode(v.Title)).Append(" - FC2 Video</title></head><body>\n");
             html.Append("<h2 id=\"video_title\"><img src=\"http://").Append(BaseHost).Append("/img/icon.gif\" alt=\"\">").Append(WebUtility.HtmlEncode(v.Title)).Append("</h2>\n");
             html.AppendFormat(CultureInfo.InvariantCulture, "<div class=\"video_data\">{0}<br>{1}<br> by <a href=\"http://{2}/member/{3}\">{4}</a></div>\n",
-                Time(v), v.Views, BaseHost, Uri.EscapeDataString(v.Uploader), WebUtility.HtmlEncode(v.Uploader));
+                Clock(v.Duration), v.Views, BaseHost, Uri.EscapeDataString(v.Uploader), WebUtility.HtmlEncode(v.Uploader));
             html.Append("<p><span class=\"regi_date\">").Append(v.Date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)).Append("</span></p>\n");
             html.Append("<p>").Append(WebUtility.HtmlEncode(v.Description)).Append("</p>\n</body></html>");
             return PortalResponse.Html(html.ToString());
@@ -159,11 +155,6 @@ namespace PortalWeb
         private Video FindByUpid(Catalogue catalogue, string upid)
         {
             return catalogue.Videos.FirstOrDefault(v => v.IsOn(Name) && Upid(v) == upid);
-        }
-
-        private static string Time(Video v)
-        {
-            return (v.Duration / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (v.Duration % 60).ToString("00", CultureInfo.InvariantCulture);
         }
 
         private static string Md5(string text)

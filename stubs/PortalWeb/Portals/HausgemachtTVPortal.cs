@@ -1,8 +1,6 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays hausgemacht.tv for the HausgemachtTV
 // parser, because no real portal can be reached here. Every page is rendered from the catalogue.
 using System;
-using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -49,13 +47,8 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            int page;
-            int.TryParse(request.Query["npos"], out page);
-            int count;
-            if (!int.TryParse(request.Query["count"], out count))
-            {
-                count = 12;
-            }
+            int page = QueryNumber(request, "npos", 0);
+            int count = QueryNumber(request, "count", 12);
             StringBuilder html = new StringBuilder("<html><body><table class=\"results\"><tr>\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, request.Query["searchtext"]), page, count))
             {
@@ -83,27 +76,6 @@ namespace PortalWeb
                 + "<tr><td><div class=\"player\"></div></td><td><span class=\"views\">" + v.Views + " Aufrufe</span></td></tr><tr><td></td></tr>\n"
                 + "</table><script type=\"text/javascript\">var playlist_file = \"" + Uri.EscapeDataString("xml/" + Number(v) + ".xml") + "\";</script>\n"
                 + "</body></html>";
-        }
-
-        private Video Find(Catalogue catalogue, string number)
-        {
-            return catalogue.Videos.FirstOrDefault(v => v.IsOn(Name) && Number(v).ToString() == number);
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as hausgemacht.tv's node ids are.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

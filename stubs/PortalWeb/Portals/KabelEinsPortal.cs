@@ -1,8 +1,6 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays kabel eins's video pages for the
 // KabelEins parser, because no real portal can be reached here. Every page is rendered from the
 // catalogue.
-using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -37,7 +35,7 @@ namespace PortalWeb
             Match page = Regex.Match(request.Path, @"^/tv/[^/]+/videos/clip/(\d+)-[^/]*$");
             if (page.Success)
             {
-                Video v = catalogue.Videos.FirstOrDefault(x => x.IsOn(Name) && Number(x).ToString() == page.Groups[1].Value);
+                Video v = Find(catalogue, page.Groups[1].Value);
                 return v == null ? null : PortalResponse.Html(ClipPage(v));
             }
             return null;
@@ -45,8 +43,7 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            int page;
-            int.TryParse(request.Query["p"], out page);
+            int page = QueryNumber(request, "p", 0);
             StringBuilder html = new StringBuilder("<html><body><div class=\"search-results\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, request.Query["s"]), page - 1, PageSize))
             {
@@ -76,26 +73,10 @@ namespace PortalWeb
             return "http://" + Host + "/tv/" + Slug(v.Uploader) + "/videos/clip/" + Number(v) + "-" + Slug(v.Title);
         }
 
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as kabel eins's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
         private static string Slug(string text)
         {
-            string slug = Regex.Replace(text ?? string.Empty, "[^A-Za-z0-9]+", "-").Trim('-').ToLowerInvariant();
+            string slug = AsciiSlug(text, true);
             return slug.Length == 0 ? "video" : slug;
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

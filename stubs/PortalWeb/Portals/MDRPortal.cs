@@ -1,7 +1,5 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays the MDR Mediathek for the MDR parser,
 // because no real portal can be reached here. Every page is rendered from the catalogue.
-using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -52,13 +50,12 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["q"];
-            int page;
-            int.TryParse(request.Query["page"], out page);
+            int page = QueryNumber(request, "page", 0);
             StringBuilder html = new StringBuilder("<html><body><ul class=\"results\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, PageSize))
             {
                 int n = Number(v);
-                html.Append("<li><div><span>Video</span><div><h3><a href=\"/mediathek/suche/video").Append(n).Append('_').Append(Slug(v.Title)).Append(".html\">")
+                html.Append("<li><div><span>Video</span><div><h3><a href=\"/mediathek/suche/video").Append(n).Append('_').Append(AsciiSlug(v.Title, true)).Append(".html\">")
                     .Append(Esc(v.Title)).Append("</a></h3><div><a href=\"#\"><img src=\"/mediathek/suche/img/").Append(n).Append(".jpg\"/></a></div>")
                     .Append("<p>").Append(v.Date.ToString("dd.MM.yyyy")).Append(" | <span>").Append(v.DurationText).Append(" min</span><br/><span>")
                     .Append(Esc(v.Uploader)).Append("</span></p></div></div></li>\n");
@@ -82,32 +79,6 @@ namespace PortalWeb
                         new XElement("flashMediaServerApplicationURL", media.Substring(0, slash)),
                         new XElement("flashMediaServerURL", media.Substring(slash + 1)))));
             return doc.ToString(SaveOptions.DisableFormatting);
-        }
-
-        private Video Find(Catalogue catalogue, string number)
-        {
-            return catalogue.Videos.FirstOrDefault(v => v.IsOn(Name) && Number(v).ToString() == number);
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as MDR's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title ?? string.Empty, "[^A-Za-z0-9]+", "-").Trim('-').ToLowerInvariant();
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

@@ -6,7 +6,6 @@ using System;
 using System.Globalization;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace PortalWeb
 {
@@ -50,11 +49,7 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["q"] ?? string.Empty;
-            int page;
-            if (!int.TryParse(request.Query["page"], out page))
-            {
-                page = 1;
-            }
+            int page = QueryNumber(request, "page", 1);
             StringBuilder html = new StringBuilder();
             html.Append("<html><head><title>MTV Video Search</title></head><body>\n<ul class=\"search-results\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, PageSize))
@@ -98,7 +93,7 @@ namespace PortalWeb
 
         private static string VideoUrl(Video v)
         {
-            return "http://" + BaseHost + "/videos/" + Regex.Replace(v.Title.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-') + "/" + Uri.EscapeDataString(v.Id) + "/";
+            return "http://" + BaseHost + "/videos/" + Slug(v.Title, true) + "/" + Uri.EscapeDataString(v.Id) + "/";
         }
     }
 }

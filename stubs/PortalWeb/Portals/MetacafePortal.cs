@@ -52,7 +52,7 @@ namespace PortalWeb
             StringBuilder html = new StringBuilder("<html><head><title>Metacafe topics</title></head><body><ul id=\"Catalog\">\n");
             foreach (Video v in Catalogue.Page(hits, page - 1, PageSize))
             {
-                html.Append("<li class=\"Item\"><a href=\"/watch/").Append(v.Id).Append("/").Append(Slug(v.Title)).Append("/\" title=\"").Append(WebUtility.HtmlEncode(v.Title))
+                html.Append("<li class=\"Item\"><a href=\"/watch/").Append(v.Id).Append("/").Append(Slug(v.Title, false)).Append("/\" title=\"").Append(WebUtility.HtmlEncode(v.Title))
                     .Append("\" class=\"ItemThumb T-").Append(v.Id).Append("\"><img src=\"").Append(MediaUrl(host, Name, v, ".jpg")).Append("\" alt=\"\">")
                     .Append("<span>").Append(v.DurationText).Append("</span></a></li>\n");
             }
@@ -85,11 +85,6 @@ namespace PortalWeb
                 byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes("metacafe:" + v.Id + ":" + v.Title));
                 return BitConverter.ToString(hash, 0, 8).Replace("-", string.Empty).ToLowerInvariant();
             }
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title.ToLowerInvariant(), "[^a-z]+", "-").Trim('-');
         }
     }
 }

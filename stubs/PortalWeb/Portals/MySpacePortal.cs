@@ -50,11 +50,7 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = request.Query["q"] ?? string.Empty;
-            int page;
-            if (!int.TryParse(request.Query["page"], out page))
-            {
-                page = 1;
-            }
+            int page = QueryNumber(request, "page", 1);
             StringBuilder html = new StringBuilder();
             html.Append("<html><head><title>MySpace Video Search</title></head><body>\n<ul class=\"results\">\n");
             int row = 0;
@@ -97,14 +93,14 @@ namespace PortalWeb
             }
             else
             {
-                xml.Append("<item><title>").Append(Esc(v.Title)).Append("</title>");
+                xml.Append("<item><title>").Append(XmlEsc(v.Title)).Append("</title>");
                 xml.Append("<pubDate>").Append(v.Date.ToString("r", CultureInfo.InvariantCulture)).Append("</pubDate>");
-                xml.Append("<myspace:artistName>").Append(Esc(v.Uploader)).Append("</myspace:artistName>");
+                xml.Append("<myspace:artistName>").Append(XmlEsc(v.Uploader)).Append("</myspace:artistName>");
                 xml.Append("<myspace:videoplays>").Append(v.Views.ToString(CultureInfo.InvariantCulture)).Append("</myspace:videoplays>");
                 xml.Append("<myspace:videoratings>").Append(Rating(v)).Append("</myspace:videoratings>");
                 xml.AppendFormat("<media:content url=\"{0}?v={1}\" type=\"video/x-flv\" duration=\"{2}\">", MediaUrl(BaseHost, Name, v, ".flv"), MediaRecord(v), v.Duration);
-                xml.Append("<media:title>").Append(Esc(v.Title)).Append("</media:title>");
-                xml.Append("<media:description>").Append(Esc(v.Description)).Append("</media:description>");
+                xml.Append("<media:title>").Append(XmlEsc(v.Title)).Append("</media:title>");
+                xml.Append("<media:description>").Append(XmlEsc(v.Description)).Append("</media:description>");
                 xml.AppendFormat("<media:thumbnail url=\"{0}\"/>", MediaUrl(BaseHost, Name, v, ".jpg"));
                 xml.Append("</media:content></item>");
             }
@@ -114,7 +110,7 @@ namespace PortalWeb
 
         private static string VideoPath(Video v)
         {
-            return "/video/" + Uri.EscapeDataString(v.Uploader) + "/" + Slug(v.Title) + "/" + Uri.EscapeDataString(v.Id);
+            return "/video/" + Uri.EscapeDataString(v.Uploader) + "/" + Slug(v.Title, true) + "/" + Uri.EscapeDataString(v.Id);
         }
 
         /// <summary>The media record number of an entry: derived from its id.</summary>
@@ -155,12 +151,7 @@ namespace PortalWeb
             return marked.ToString();
         }
 
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
-        }
-
-        private static string Esc(string text)
+        private static string XmlEsc(string text)
         {
             return System.Security.SecurityElement.Escape(text);
         }

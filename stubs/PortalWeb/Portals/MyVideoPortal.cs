@@ -26,11 +26,7 @@ namespace PortalWeb
         public override PortalResponse Handle(PortalRequest request, Catalogue catalogue)
         {
             string[] parts = request.Path.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries);
-            int page;
-            if (!int.TryParse(request.Query["lpage"], out page))
-            {
-                page = 1;
-            }
+            int page = QueryNumber(request, "lpage", 1);
             string term = request.Query["searchWord"];
             if (request.Path == "/Videos_A-Z")
             {

@@ -1,7 +1,6 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays the n-tv Mediathek for the NTV parser,
 // because no real portal can be reached here. Every page is rendered from the catalogue.
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -35,7 +34,7 @@ namespace PortalWeb
             Match page = Regex.Match(request.Path, @"^/mediathek/videos/(\d+)-[^/]*\.html$");
             if (page.Success)
             {
-                Video v = catalogue.Videos.FirstOrDefault(x => x.IsOn(Name) && Number(x).ToString() == page.Groups[1].Value);
+                Video v = Find(catalogue, page.Groups[1].Value);
                 return v == null ? null : PortalResponse.Html(VideoPage(v));
             }
             return null;
@@ -43,12 +42,11 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            int offset;
-            int.TryParse(request.Query["s"], out offset);
+            int offset = QueryNumber(request, "s", 0);
             StringBuilder html = new StringBuilder("<html><body><div class=\"results\">\n");
             foreach (Video v in catalogue.Search(Name, request.Query["q"]).Skip(offset < 0 ? 0 : offset).Take(PageSize))
             {
-                html.Append("<div class=\"teaser\"><div class=\"date\"><a href=\"http://").Append(Host).Append("/mediathek/videos/").Append(Number(v)).Append('-').Append(Slug(v.Title)).Append(".html\" title=\"")
+                html.Append("<div class=\"teaser\"><div class=\"date\"><a href=\"http://").Append(Host).Append("/mediathek/videos/").Append(Number(v)).Append('-').Append(AsciiSlug(v.Title, false)).Append(".html\" title=\"")
                     .Append(Esc(v.Title)).Append("\">").Append(v.Date.ToString("dd.MM.yyyy")).Append("</a></div>")
                     .Append("<div class=\"text\"><h4><a href=\"#\"><em>").Append(Esc(v.Tags.FirstOrDefault() ?? "Video")).Append("</em> ").Append(Esc(v.Title)).Append("</a></h4>")
                     .Append("<h5><a href=\"#\">").Append(Esc(v.Description)).Append("</a></h5><p></p></div></div>\n");
@@ -67,27 +65,6 @@ namespace PortalWeb
                 + "<script></script><span class=\"date\">" + v.Date.ToString("dd.MM.yyyy") + "&nbsp;" + v.DurationText + "</span><h1>" + Esc(v.Title) + "</h1>\n"
                 + "<script>var settings = { modus: \"vod\", video: \"/mediathek/" + n + ".flv\", width: \"512\", height: \"288\", autoplay: true };</script>\n"
                 + "</body></html>";
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as n-tv's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title ?? string.Empty, "[^A-Za-z0-9]+", "-").Trim('-');
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

@@ -80,11 +80,7 @@ namespace PortalWeb
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
             string term = PortalRequest.Decode(request.Path.Substring("/search/".Length));
-            int page;
-            if (!int.TryParse(request.Query["page"], out page))
-            {
-                page = 1;
-            }
+            int page = QueryNumber(request, "page", 1);
             StringBuilder html = new StringBuilder();
             html.Append("<html><head><title>").Append(WebUtility.HtmlEncode(term)).Append(" - niconico</title></head><body>\n<div class=\"thumb_frm\">\n");
             int column = 1;

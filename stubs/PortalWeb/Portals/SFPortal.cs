@@ -1,7 +1,6 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays the SF Videoportal for the SF parser,
 // because no real portal can be reached here. Every page is rendered from the catalogue.
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -34,13 +33,13 @@ namespace PortalWeb
             }
             if (request.Path == "/video")
             {
-                Video v = Find(catalogue, request.Query["id"]);
+                Video v = FindById(catalogue, request.Query["id"]);
                 return v == null ? null : PortalResponse.Html(VideoPage(v));
             }
             Match json = Regex.Match(request.Path, @"^/cvis/segment/([^/]+)/\.json$");
             if (json.Success)
             {
-                Video v = Find(catalogue, json.Groups[1].Value);
+                Video v = FindById(catalogue, json.Groups[1].Value);
                 return v == null ? null : PortalResponse.Text(Segment(v), "application/json; charset=utf-8");
             }
             return null;
@@ -55,8 +54,7 @@ namespace PortalWeb
             {
                 term = term.Substring(0, sort);
             }
-            int page;
-            int.TryParse(request.Query["page"], out page);
+            int page = QueryNumber(request, "page", 0);
             StringBuilder html = new StringBuilder("<html><body><div class=\"results\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, term), page - 1, PageSize))
             {
@@ -101,7 +99,7 @@ namespace PortalWeb
                 + ",\"frame_height\":" + height + ",\"url\":\"" + Json(url) + "\"}";
         }
 
-        private Video Find(Catalogue catalogue, string id)
+        private Video FindById(Catalogue catalogue, string id)
         {
             return catalogue.Videos.FirstOrDefault(v => v.IsOn(Name) && Id(v) == id);
         }
@@ -109,12 +107,7 @@ namespace PortalWeb
         /// <summary>SF's segment id: "sf-" and a six-digit number derived from the catalogue id (FNV-1a).</summary>
         private static string Id(Video v)
         {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return "sf-" + ((hash % 900000) + 100000);
+            return "sf-" + Number(v);
         }
 
         /// <summary>One to five stars, from the views.</summary>
@@ -126,11 +119,6 @@ namespace PortalWeb
         private static string Json(string text)
         {
             return (text ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("/", "\\/");
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

@@ -1,7 +1,5 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays the SWR Mediathek for the SWR parser,
 // because no real portal can be reached here. Every page is rendered from the catalogue.
-using System.Linq;
-using System.Net;
 using System.Text;
 
 namespace PortalWeb
@@ -32,7 +30,7 @@ namespace PortalWeb
             }
             if (request.Path == "/player.htm")
             {
-                Video v = catalogue.Videos.FirstOrDefault(x => x.IsOn(Name) && Number(x).ToString() == request.Query["show"]);
+                Video v = Find(catalogue, request.Query["show"]);
                 return v == null ? null : PortalResponse.Html(VideoPage(v));
             }
             return null;
@@ -62,22 +60,6 @@ namespace PortalWeb
                 + "<p class=\"channel_title\">" + Esc(v.Uploader) + "</p><span class=\"entry_pdatehd\">" + v.Date.ToString("dd.MM.yyyy") + "</span> | <span class=\"entry_pdateht\">20:15</span>\n"
                 + "<a href=\"" + MediaUrl(Host, Name, v, ".mp4") + "\" class=\"a_entry_media\">Download</a>\n"
                 + "</body></html>";
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as SWR's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

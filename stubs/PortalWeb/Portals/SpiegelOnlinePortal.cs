@@ -1,8 +1,6 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays SPIEGEL ONLINE's video pages for the
 // SpiegelOnline parser, because no real portal can be reached here. Every page is rendered from the
 // catalogue.
-using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -52,8 +50,7 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            int page;
-            int.TryParse(request.Query["pageNumber"], out page);
+            int page = QueryNumber(request, "pageNumber", 0);
             StringBuilder html = new StringBuilder("<html><body><ul class=\"video-list\">\n");
             foreach (Video v in Catalogue.Page(catalogue.Search(Name, request.Query["suchbegriff"]), page - 1, PageSize))
             {
@@ -102,27 +99,6 @@ namespace PortalWeb
         {
             string media = MediaUrl(MediaHost, Name, v, extension);
             return media.Substring(media.LastIndexOf('/') + 1);
-        }
-
-        private Video Find(Catalogue catalogue, string number)
-        {
-            return catalogue.Videos.FirstOrDefault(v => v.IsOn(Name) && Number(v).ToString() == number);
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as SPIEGEL's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace PortalWeb
             if (request.Path == "/videos/tag/" || request.Path == "/videos/tag")
             {
                 int page;
-                if (!int.TryParse(request.Query["page"] ?? "1", NumberStyles.None, CultureInfo.InvariantCulture, out page))
+                if (!TryPage(request, out page))
                 {
                     return null;
                 }
@@ -54,21 +54,15 @@ namespace PortalWeb
             return null;
         }
 
-        /// <summary>HD when the entry runs two minutes or more: the mediagen feed then also offers a 720p rendition.</summary>
-        private static bool IsHd(Video v)
-        {
-            return v.Duration >= 120;
-        }
-
         private PortalResponse SearchPage(string host, IList<Video> hits, int page)
         {
             StringBuilder html = new StringBuilder("<html><head><title>Spike videos</title></head><body>\n");
             foreach (Video v in Catalogue.Page(hits, page - 1, PageSize))
             {
-                string url = "http://" + host + "/video-clips/" + v.Id + "/" + Regex.Replace(v.Title.ToLowerInvariant(), "[^a-z]+", "-").Trim('-');
+                string url = "http://" + host + "/video-clips/" + v.Id + "/" + Slug(v.Title, false);
                 html.Append("<div class=\"clip\"><div class=\"thumb\"><a href=\"").Append(url).Append("\"><img alt=\"\" src=\"").Append(MediaUrl(host, Name, v, ".jpg")).Append("\">")
                     .Append("<span class=\"play\"></span></a></div><div class=\"info\"><h3><a href=\"").Append(url).Append("\">").Append(WebUtility.HtmlEncode(v.Title)).Append("</a>")
-                    .Append("<span>(").Append((v.Duration / 60).ToString("00", CultureInfo.InvariantCulture)).Append(":").Append((v.Duration % 60).ToString("00", CultureInfo.InvariantCulture)).Append(")</span></h3>")
+                    .Append("<span>(").Append(Clock(v.Duration)).Append(")</span></h3>")
                     .Append("<div class=\"description\">").Append(WebUtility.HtmlEncode(v.Description)).Append("</div>")
                     .Append("<strong>by <a href=\"\">").Append(WebUtility.HtmlEncode(v.Uploader)).Append("</a></strong></div>\n");
             }

@@ -89,12 +89,6 @@ namespace PortalWeb
             return null;
         }
 
-        /// <summary>HD when the entry runs two minutes or more.</summary>
-        private static bool IsHd(Video v)
-        {
-            return v.Duration >= 120;
-        }
-
         private PortalResponse SearchPage(string host, IList<Video> hits, int page)
         {
             StringBuilder html = new StringBuilder("<html><head><title>Vimeo search</title></head><body>\n");
@@ -153,11 +147,6 @@ namespace PortalWeb
         private static long UnixNow()
         {
             return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-        }
-
-        private static string Clock(int seconds)
-        {
-            return (seconds / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (seconds % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -1,7 +1,6 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays the WDR Mediathek for the WDR parser,
 // because no real portal can be reached here. Every page is rendered from the catalogue.
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -36,7 +35,7 @@ namespace PortalWeb
             Match page = Regex.Match(request.Path, @"^/mediathek/html/regional/\d{4}/\d{2}/\d{2}/[^/.]*-(\d+)\.xml$");
             if (page.Success)
             {
-                Video v = catalogue.Videos.FirstOrDefault(x => x.IsOn(Name) && Number(x).ToString() == page.Groups[1].Value);
+                Video v = Find(catalogue, page.Groups[1].Value);
                 return v == null ? null : PortalResponse.Html(VideoPage(v));
             }
             return null;
@@ -44,8 +43,7 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            int offset;
-            int.TryParse(request.Query["offset"], out offset);
+            int offset = QueryNumber(request, "offset", 0);
             offset = offset < 0 ? 0 : offset;
             StringBuilder html = new StringBuilder("<html><body><div class=\"wsSuchergebnis\">\n");
             int position = offset;
@@ -54,7 +52,7 @@ namespace PortalWeb
                 int n = Number(v);
                 position++;
                 html.Append("<div class=\"wsNummer\">").Append(position).Append(".</div><div class=\"wsEintrag\"><h3><a href=\"/mediathek/html/regional/").Append(v.Date.ToString("yyyy/MM/dd"))
-                    .Append('/').Append(Slug(v.Title)).Append('-').Append(n).Append(".xml\"><span class=\"wsTyp\">Video<span>:</span></span>").Append(Esc(v.Title)).Append("</a></h3>")
+                    .Append('/').Append(AsciiSlug(v.Title, true)).Append('-').Append(n).Append(".xml\"><span class=\"wsTyp\">Video<span>:</span></span>").Append(Esc(v.Title)).Append("</a></h3>")
                     .Append("<p>").Append(Esc(v.Description)).Append("</p><p>").Append(Esc(v.Uploader).Replace(",", " ")).Append(", ").Append(v.Date.ToString("dd.MM.yyyy")).Append("</p>")
                     .Append("<img src=\"/mediathek/img/").Append(n).Append(".jpg\" alt=\"\"></div>\n");
             }
@@ -69,27 +67,6 @@ namespace PortalWeb
                 + "<object class=\"wsPlayer\"><object width=\"512\" height=\"288\" type=\"video/mp4\" data=\"" + MediaUrl(Host, Name, v, ".mp4") + "\" id=\"wsPlayer" + n + "\">\n"
                 + "<param name=\"flashvars\" value=\"dslSrc=" + MediaUrl(Host, Name, v, ".flv") + "&startPicture=/mediathek/img/" + n + "-big.jpg&mediaDuration=" + v.Duration + "\">\n"
                 + "</object></object>\n</body></html>";
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as WDR's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title ?? string.Empty, "[^A-Za-z0-9]+", "-").Trim('-').ToLowerInvariant();
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }

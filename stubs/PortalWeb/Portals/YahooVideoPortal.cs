@@ -40,7 +40,7 @@ namespace PortalWeb
             if (request.Path == "/search/" || request.Path == "/search")
             {
                 int page;
-                if (!int.TryParse(request.Query["page"] ?? "1", NumberStyles.None, CultureInfo.InvariantCulture, out page))
+                if (!TryPage(request, out page))
                 {
                     return null;
                 }
@@ -89,7 +89,7 @@ namespace PortalWeb
         /// <summary>/video/title-words-ID.html with the tracking parameters the portal appends.</summary>
         private static string PagePath(Video v)
         {
-            return "/video/" + Regex.Replace(v.Title.ToLowerInvariant(), "[^a-z]+", "-").Trim('-') + "-" + v.Id + ".html"
+            return "/video/" + Slug(v.Title, false) + "-" + v.Id + ".html"
                 + ";_ylt=Av" + v.Id + ";_ylu=X3oDMTBy" + v.Id + ";_ylg=X3oDMTE0;_ylv=3";
         }
 

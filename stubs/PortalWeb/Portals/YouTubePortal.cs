@@ -27,11 +27,7 @@ namespace PortalWeb
             switch (request.Path)
             {
                 case "/results":
-                    int page;
-                    if (!int.TryParse(request.Query["page"], out page))
-                    {
-                        page = 1;
-                    }
+                    int page = QueryNumber(request, "page", 1);
                     string term = request.Query["search_query"];
                     if (request.Query["search_type"] == "search_playlists")
                     {

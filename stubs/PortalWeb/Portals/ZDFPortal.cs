@@ -2,7 +2,6 @@
 // because no real portal can be reached here. Every page is rendered from the catalogue.
 using System;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -62,13 +61,12 @@ namespace PortalWeb
 
         private PortalResponse Search(PortalRequest request, Catalogue catalogue)
         {
-            int offset;
-            int.TryParse(request.Query["offset"], out offset);
+            int offset = QueryNumber(request, "offset", 0);
             StringBuilder html = new StringBuilder("<html><body><ul class=\"results\">\n");
             foreach (Video v in catalogue.Search(Name, request.Query["sucheText"]).Skip(Math.Max(offset, 0)).Take(PageSize))
             {
                 int n = Number(v);
-                html.Append("<li><div><a href=\"/ZDFmediathek/beitrag/video/").Append(n).Append('/').Append(Slug(v.Title)).Append("?bc=sts\">")
+                html.Append("<li><div><a href=\"/ZDFmediathek/beitrag/video/").Append(n).Append('/').Append(AsciiSlug(v.Title, false)).Append("?bc=sts\">")
                     .Append("<img src=\"http://").Append(Host).Append("/ZDFmediathek/img/").Append(n).Append(".jpg\"></a></div>")
                     .Append("<div><p><a href=\"#\">Video</a></p><p><b><a href=\"#\">").Append(Esc(v.Title)).Append("<br />").Append(Esc(v.Uploader)).Append("</a></b></p>")
                     .Append("<p><a href=\"#\">VIDEO, ").Append(v.DurationText).Append("</a></p></div></li>\n");
@@ -93,32 +91,6 @@ namespace PortalWeb
         {
             return new XElement("formitaet", new XAttribute("basetype", baseType),
                 new XElement("width", width), new XElement("height", height), new XElement("url", url));
-        }
-
-        private Video Find(Catalogue catalogue, string number)
-        {
-            return catalogue.Videos.FirstOrDefault(v => v.IsOn(Name) && Number(v).ToString() == number);
-        }
-
-        /// <summary>A six-digit number derived from the catalogue id (FNV-1a), as ZDF's addresses carry one.</summary>
-        private static int Number(Video v)
-        {
-            uint hash = 2166136261;
-            foreach (char c in v.Id)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            return (int)(hash % 900000) + 100000;
-        }
-
-        private static string Slug(string title)
-        {
-            return Regex.Replace(title ?? string.Empty, "[^A-Za-z0-9]+", "-").Trim('-');
-        }
-
-        private static string Esc(string text)
-        {
-            return WebUtility.HtmlEncode(text ?? string.Empty);
         }
     }
 }
