@@ -1,6 +1,7 @@
 // Part of the stand-in portal web (stubs/PortalWeb): it plays every video portal the library's
 // parsers ask for, because no real portal can be reached here. Base class of the per-portal files
 // in Portals/; the server finds every subclass by reflection.
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -71,6 +72,18 @@ namespace PortalWeb
         protected static bool IsHd(Video v)
         {
             return v.Duration >= 120;
+        }
+
+        /// <summary>This portal's entries matching the search path's term group (still escaped).</summary>
+        protected IList<Video> SearchHits(Catalogue catalogue, Match path)
+        {
+            return catalogue.Search(Name, PortalRequest.Decode(path.Groups["term"].Value));
+        }
+
+        /// <summary>The search path's page group.</summary>
+        protected static int PathPage(Match path)
+        {
+            return int.Parse(path.Groups["page"].Value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>The query parameter as a number; <paramref name="fallback"/> when it is missing or no number.</summary>

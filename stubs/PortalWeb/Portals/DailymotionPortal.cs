@@ -34,13 +34,12 @@ namespace PortalWeb
             Match m = SearchPath.Match(request.Path);
             if (m.Success)
             {
-                IList<Video> hits = catalogue.Search(Name, PortalRequest.Decode(m.Groups["term"].Value));
+                IList<Video> hits = SearchHits(catalogue, m);
                 if (m.Groups["hd"].Success)
                 {
                     hits = hits.Where(IsHd).ToList();
                 }
-                int page = int.Parse(m.Groups["page"].Value, CultureInfo.InvariantCulture);
-                return SearchPage(request.Host, hits, page);
+                return SearchPage(request.Host, hits, PathPage(m));
             }
             m = VideoPath.Match(request.Path);
             if (m.Success)

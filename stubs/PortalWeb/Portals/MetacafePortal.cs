@@ -34,9 +34,7 @@ namespace PortalWeb
             Match m = SearchPath.Match(request.Path);
             if (m.Success)
             {
-                IList<Video> hits = catalogue.Search(Name, PortalRequest.Decode(m.Groups["term"].Value));
-                int page = int.Parse(m.Groups["page"].Value, CultureInfo.InvariantCulture);
-                return SearchPage(request.Host, hits, page);
+                return SearchPage(request.Host, SearchHits(catalogue, m), PathPage(m));
             }
             m = WatchPath.Match(request.Path);
             if (m.Success)

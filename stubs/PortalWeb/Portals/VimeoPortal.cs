@@ -50,9 +50,7 @@ namespace PortalWeb
                     forbidden.Status = 403;
                     return forbidden;
                 }
-                string term = PortalRequest.Decode(m.Groups["term"].Value);
-                int page = int.Parse(m.Groups["page"].Value, CultureInfo.InvariantCulture);
-                return SearchPage(request.Host, catalogue.Search(Name, term), page);
+                return SearchPage(request.Host, SearchHits(catalogue, m), PathPage(m));
             }
             m = LoadPath.Match(request.Path);
             if (m.Success)
