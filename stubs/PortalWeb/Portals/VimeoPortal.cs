@@ -50,9 +50,7 @@ namespace PortalWeb
                     forbidden.Status = 403;
                     return forbidden;
                 }
-                string term = PortalRequest.Decode(m.Groups["term"].Value);
-                int page = int.Parse(m.Groups["page"].Value, CultureInfo.InvariantCulture);
-                return SearchPage(request.Host, catalogue.Search(Name, term), page);
+                return SearchPage(request.Host, SearchHits(catalogue, m), PathPage(m));
             }
             m = LoadPath.Match(request.Path);
             if (m.Success)
@@ -87,12 +85,6 @@ namespace PortalWeb
                 return v == null ? null : PortalResponse.Html(VideoPage(v));
             }
             return null;
-        }
-
-        /// <summary>HD when the entry runs two minutes or more.</summary>
-        private static bool IsHd(Video v)
-        {
-            return v.Duration >= 120;
         }
 
         private PortalResponse SearchPage(string host, IList<Video> hits, int page)
@@ -153,11 +145,6 @@ namespace PortalWeb
         private static long UnixNow()
         {
             return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-        }
-
-        private static string Clock(int seconds)
-        {
-            return (seconds / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (seconds % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }
