@@ -122,6 +122,22 @@ namespace SolteVan.Tests
         [InlineData("YouTube")]
         [InlineData("MyVideo")]
         [InlineData("Sevenload")]
+        public void PlaylistSearchAfterACancelledOneFindsThePlaylistsAgain(string parser)
+        {
+            VideoSites2Core core = StartCore();
+            ParserManager.Instance[parser].cancelPlaylistSearch();
+
+            PlaylistSearchResult2 cancelled = core.SearchPlaylistsByPortal(parser, "cat", 5);
+            PlaylistSearchResult2 next = core.SearchPlaylistsByPortal(parser, "cat", 5);
+
+            Assert.Empty(cancelled.Playlists);
+            Assert.Equal("Cat Classics", next.Playlists.Single().Title);
+        }
+
+        [Theory]
+        [InlineData("YouTube")]
+        [InlineData("MyVideo")]
+        [InlineData("Sevenload")]
         public void ResolvedPlaylistsResolveEveryEntry(string parser)
         {
             VideoSites2Core core = StartCore();
