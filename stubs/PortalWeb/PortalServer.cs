@@ -353,6 +353,9 @@ namespace PortalWeb
             {
                 head.Append(key).Append(": ").Append(response.Headers[key]).Append("\r\n");
             }
+            // Mono's client reads Proxy-Connection, not Connection, on a connection through a proxy:
+            // without it, it keeps the connection for the next request while this side closes it.
+            head.Append("Proxy-Connection: close\r\n");
             head.Append("Connection: close\r\n\r\n");
             Write(stream, Encoding.ASCII.GetBytes(head.ToString()));
             if (!headOnly)
