@@ -48,8 +48,8 @@ namespace SolteVan.Tests
         }
 
         /// <summary>
-        /// Through the core: search by parser name, resolve the first hit; its title comes from the
-        /// catalogue and it has at least one download link.
+        /// Through the core: search by parser name, resolve the first hit; every hit's title and the
+        /// resolved title come from the catalogue, and it has at least one download link.
         /// </summary>
         [Theory]
         [InlineData("YouTube", "cat")]
@@ -90,6 +90,7 @@ namespace SolteVan.Tests
 
             Assert.Null(result.Exception);
             Assert.NotEmpty(result.Videos);
+            Assert.All(result.Videos, hit => Assert.Contains(hit.Title, titles));
             VideoItemResult2 item = core.GetVideoItemResult(result.Videos[0]);
             Assert.Equal(VideoItemExtractionResult2.ContentFound, item.ExtractionResult);
             Assert.Contains(item.VideoItem.Title, titles);

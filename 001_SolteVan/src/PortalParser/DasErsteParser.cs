@@ -80,10 +80,9 @@ namespace SolteVan.PortalParser
 			#endregion
 
 			List<string> strPattern = new List<string>();
-			// The Title group's closing quote sits inside the group, so captured titles end with a
-			// '"' character. The alt text of the preview image is captured as the author.
+			// The alt text of the preview image is captured as the author.
 			strPattern.Add(@"<a\s*class=""[^""]*""\s*href=""(?<" + URLPropertyName + @">[^""]*)""\s*title=""(?<"
-        + TitlePropertyName + @">[^""]*"")>\s*<span\s*class=""boxImgContainer"">\s*<img\s*src=""(?<"
+        + TitlePropertyName + @">[^""]*)"">\s*<span\s*class=""boxImgContainer"">\s*<img\s*src=""(?<"
         + PreviewPropertyName + @">[^""]*)""\s*alt=""(?<" + AuthorPropertyName + @">[^""]*)""\s*height=""[^""]*""\s*width=""[^""]*""\s*/>\s*</span>\s*<span\s*class=""boxDate"">(?<"
         + PublishDatePropertyName + @">[^<]*)</span>\s*<span\s*class=""boxDuration"">(?<"
         + DurationPropertyName + @">[^<]*)</span>\s*<span\s*class=""boxTitle"">(?<"

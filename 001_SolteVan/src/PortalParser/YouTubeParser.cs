@@ -213,7 +213,7 @@ namespace SolteVan.PortalParser
                         resolution = new Resolution2(320, 240);
                         break;
                     case 17:
-                        resolution = new Resolution2(854, 480);
+                        resolution = new Resolution2(176, 144);
                         break;
                     case 18:
                         resolution = new Resolution2(640, 360);
