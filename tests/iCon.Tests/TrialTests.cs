@@ -75,6 +75,10 @@ namespace iCon.Tests
             Assert.Equal(RegSys.RegStates.FREEDEMO_EXPIRED, expired.RegState);
             Assert.Equal(0, expired.RemainingDemoDays);
 
+            // a first start after today (the clock turned back) counts as used up
+            SetFirstStart(DateTime.Today.AddDays(1));
+            Assert.Equal(RegSys.RegStates.FREEDEMO_EXPIRED, new RegSys(7, 14).RegState);
+
             // entering a key changes nothing
             Assert.Equal(RegSys.KeyType.INVALID, expired.registerKey("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-Z1234"));
             Assert.Equal(RegSys.RegStates.FREEDEMO_EXPIRED, new RegSys(7, 14).RegState);

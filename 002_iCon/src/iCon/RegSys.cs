@@ -32,7 +32,8 @@ namespace iCon
             System.Reflection.AssemblyTitleAttribute oAssembly = (System.Reflection.AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTitleAttribute));
             string sLicRegKey = "Software\\Ralbevel Media\\" + oAssembly.Title + "\\Lic";
 
-            // The first start writes today's date. A date that can't be read counts as used up.
+            // The first start writes today's date. A date that can't be read, or one after today
+            // (the clock turned back), counts as used up.
             DateTime dtToday = DateTime.Today;
             DateTime dtDemoStart = dtToday;
             RegistryKey licKey = Registry.CurrentUser.CreateSubKey(sLicRegKey);
@@ -41,14 +42,14 @@ namespace iCon
             {
                 licKey.SetValue("DemoStart", dtToday.ToString(DateFormat, CultureInfo.InvariantCulture));
             }
-            else if (!DateTime.TryParseExact(oDemoStart.ToString(), DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dtDemoStart))
+            else if (!DateTime.TryParseExact(oDemoStart.ToString(), DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dtDemoStart) ||
+                     dtDemoStart > dtToday)
             {
                 dtDemoStart = DateTime.MinValue;
             }
             licKey.Close();
 
             // Day 0 is the day of the first start; with 7 demo days the last free day is day 6.
-            // A start date after today (clock turned back) gives no more than the full days.
             double dUsedDays = Math.Max(0.0, (dtToday - dtDemoStart).TotalDays);
             m_iRemainingDemoDays = (int)Math.Max(0.0, m_iMaxDemoDays - dUsedDays);
 
