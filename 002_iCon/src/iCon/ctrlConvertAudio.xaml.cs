@@ -150,6 +150,8 @@ namespace iCon
 
             // select first item
             listViewAudioFiles.SelectedIndex = 0;
+
+            PlayerButtonCheck();
         }
 
         //
@@ -246,6 +248,8 @@ namespace iCon
             loadingMessage.Close();
 
             listViewAudioCD.SelectedIndex = 0;
+
+            PlayerButtonCheck();
         }
 
         //
@@ -300,6 +304,8 @@ namespace iCon
             loadingMessage.Close();
 
             listViewAudioDVD.SelectedIndex = 0;
+
+            PlayerButtonCheck();
         }
 
         //
@@ -324,6 +330,25 @@ namespace iCon
             }
             wndCover coverWindow = new wndCover();
             coverWindow.ShowDialog();
+        }
+
+        // The download page disables the main window's player buttons, so they are set again
+        // for the list that appears.
+        private void listViewAudio_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((sender as ListView).IsVisible)
+                PlayerButtonCheck();
+        }
+
+        // Play needs an item; Back needs one above the selection, Next one below it.
+        private void PlayerButtonCheck()
+        {
+            ListView listView = VisibleList();
+            int iCount = listView.Items.Count;
+            int iSelect = listView.SelectedIndex;
+            mainWindow.btnPlayer_Play.IsEnabled = iCount >= 1;
+            mainWindow.btnPlayer_Back.IsEnabled = iSelect > 0;
+            mainWindow.btnPlayer_Next.IsEnabled = iSelect < iCount - 1;
         }
 
         // double click plays the item
@@ -440,6 +465,7 @@ namespace iCon
             // only a running player goes on with the new item
             bool bPlayerRunning = mainWindow.mainGridPlayer.Visibility == Visibility.Visible;
             listView.SelectedIndex = iSelectedIndex - 1;
+            PlayerButtonCheck();
             if (bPlayerRunning)
             {
                 PlayerPlay();
@@ -457,6 +483,7 @@ namespace iCon
             }
             bool bPlayerRunning = mainWindow.mainGridPlayer.Visibility == Visibility.Visible;
             listView.SelectedIndex = iSelectedIndex + 1;
+            PlayerButtonCheck();
             if (bPlayerRunning)
             {
                 PlayerPlay();
