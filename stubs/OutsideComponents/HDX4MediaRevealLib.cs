@@ -1,8 +1,10 @@
 // Stand-in for HDX4MediaRevealLib, the media-information engine of the maker's media engine (a COM
 // component that can't be had). Only the members iCon's MediaReveal calls are here. It analyses
 // nothing: Open checks that the file or disc path exists, and every query then answers "not
-// known" (zero values, no DRM, no comments, one video and one audio stream; one title for a file,
-// no titles for a disc), which MediaReveal shows as empty fields.
+// known" (zero values, no DRM, no comments, one video and one audio stream), which MediaReveal
+// shows as empty fields. Only the titles are counted: one for a file, and for a disc one per
+// VTS_nn_0.IFO in its VIDEO_TS folder (the folder of the VIDEO_TS.IFO given, the folder given, or
+// its VIDEO_TS subfolder).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -166,7 +168,18 @@ namespace HDX4MediaRevealLib
         public void GetNumberOfTitles(out uint count)
         {
             CheckOpen();
-            count = eMode == EMR_OPEN_MODE.EMR_OPEN_MODE_FILE ? 1u : 0u;
+            if (eMode == EMR_OPEN_MODE.EMR_OPEN_MODE_FILE)
+            {
+                count = 1;
+                return;
+            }
+            // iCon opens a disc by its VIDEO_TS\VIDEO_TS.IFO; a folder may be given as well
+            string folder = File.Exists(sPath) ? Path.GetDirectoryName(sPath) : sPath;
+            if (Directory.Exists(Path.Combine(folder, "VIDEO_TS")))
+            {
+                folder = Path.Combine(folder, "VIDEO_TS");
+            }
+            count = (uint)Directory.GetFiles(folder, "VTS_??_0.IFO").Length;
         }
 
         public void GetTitleStreamsInfo(uint title, out IMediaRevealStreamsInfo streamsInfo)
