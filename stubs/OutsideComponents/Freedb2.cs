@@ -2,14 +2,15 @@
 // table of contents (a device) and FreedbHelper asks the freedb CD database server and a cover
 // search service (servers that can't be had here). Only the members CFreedb calls are here.
 // CDDrive is real: it reads the track table from the Track##.cda files Windows shows for an audio
-// CD and builds the CDDB query (disc ID, track offsets, length) from it. FreedbHelper checks the
-// query and answers as a server with no entries would: no match (202), no entry to read (401) and
-// no covers.
+// CD and builds the CDDB query (disc ID, track offsets, length) from it. FreedbHelper is a small
+// CD database and cover search of its own: it answers from the disc catalogue discs.xml beside
+// this assembly (copied from stubs/OutsideComponents with the blank cover images it names).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Xml;
 
 namespace Freedb2
 {
@@ -66,7 +67,8 @@ namespace Freedb2
 
         /// <summary>
         /// Answers a CDDB "cddb query" (disc ID, track count, offsets, seconds) with a CDDB status
-        /// code: 500 for a malformed query, else 202 (no match).
+        /// code: 500 for a malformed query, else by the disc ID in the catalogue: 200 with result
+        /// for one entry, 210 with results for several, 202 for none.
         /// </summary>
         public string Query(string query, ref QueryResult result, ref QueryResultCollection results)
         {
@@ -76,24 +78,113 @@ namespace Freedb2
             {
                 return "500";
             }
-            return "202";
+            string discId = query.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[2];
+            QueryResultCollection found = new QueryResultCollection();
+            foreach (XmlElement disc in LoadCatalogue())
+            {
+                if (string.Equals(disc.GetAttribute("discid"), discId, StringComparison.OrdinalIgnoreCase))
+                {
+                    found.Add(new QueryResult
+                    {
+                        Category = disc.GetAttribute("category"),
+                        Discid = disc.GetAttribute("discid"),
+                        Artist = disc.GetAttribute("artist"),
+                        Title = disc.GetAttribute("title")
+                    });
+                }
+            }
+            if (found.Count == 0)
+            {
+                return "202";
+            }
+            if (found.Count == 1)
+            {
+                result = found[0];
+                return "200";
+            }
+            results = found;
+            return "210";
         }
 
         /// <summary>Reads an entry found by Query: 210 with the entry, 401 when there is none.</summary>
         public string Read(QueryResult result, ref CDEntry entry)
         {
             entry = null;
+            if (result == null)
+            {
+                return "401";
+            }
+            foreach (XmlElement disc in LoadCatalogue())
+            {
+                if (disc.GetAttribute("category") == result.Category &&
+                    string.Equals(disc.GetAttribute("discid"), result.Discid, StringComparison.OrdinalIgnoreCase))
+                {
+                    entry = new CDEntry
+                    {
+                        Artist = disc.GetAttribute("artist"),
+                        Title = disc.GetAttribute("title"),
+                        Genre = disc.GetAttribute("genre"),
+                        Year = disc.GetAttribute("year")
+                    };
+                    foreach (XmlElement track in disc.SelectNodes("track"))
+                    {
+                        entry.Tracks.Add(new Track { Title = track.InnerText });
+                    }
+                    return "210";
+                }
+            }
             return "401";
         }
 
+        /// <summary>
+        /// The covers (absolute file: URIs) of the discs whose artist or title holds every word of
+        /// the search term.
+        /// </summary>
         public string[] findCoverPicture(string searchTerm)
         {
-            return new string[0];
+            return FindCovers(searchTerm, double.NaN);
         }
 
+        /// <summary>The same, keeping only covers whose width/height is within 0.1 of aspectRatio.</summary>
         public string[] findCoverPicture(string searchTerm, double aspectRatio)
         {
-            return new string[0];
+            return FindCovers(searchTerm, aspectRatio);
+        }
+
+        private static string[] FindCovers(string searchTerm, double aspectRatio)
+        {
+            string[] words = (searchTerm ?? "").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            List<string> covers = new List<string>();
+            foreach (XmlElement disc in LoadCatalogue())
+            {
+                string artist = disc.GetAttribute("artist");
+                string title = disc.GetAttribute("title");
+                if (!Array.TrueForAll(words, word => artist.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                                                     title.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0))
+                {
+                    continue;
+                }
+                double ratio = double.Parse(disc.GetAttribute("coverWidth"), CultureInfo.InvariantCulture) /
+                               double.Parse(disc.GetAttribute("coverHeight"), CultureInfo.InvariantCulture);
+                if (!double.IsNaN(aspectRatio) && Math.Abs(ratio - aspectRatio) > 0.1)
+                {
+                    continue;
+                }
+                covers.Add(new Uri(Path.Combine(CatalogueFolder(), disc.GetAttribute("cover"))).AbsoluteUri);
+            }
+            return covers.ToArray();
+        }
+
+        private static string CatalogueFolder()
+        {
+            return Path.GetDirectoryName(typeof(FreedbHelper).Assembly.Location);
+        }
+
+        private static XmlNodeList LoadCatalogue()
+        {
+            XmlDocument catalogue = new XmlDocument();
+            catalogue.Load(Path.Combine(CatalogueFolder(), "discs.xml"));
+            return catalogue.SelectNodes("/discs/disc");
         }
 
         private static bool IsValidQuery(string query)
