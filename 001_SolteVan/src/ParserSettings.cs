@@ -337,7 +337,7 @@ namespace SolteVan
             try
             {
                 var serverSuccess = this.UpdatePortalDefinitionsFromServer(url, destinationPath);
-                if (serverSuccess == null) serverSuccess = this.UpdatePortalDefinitionsFromFallback(destinationPath);
+                if (serverSuccess == null && !File.Exists(destinationPath)) serverSuccess = this.UpdatePortalDefinitionsFromFallback(destinationPath);
                 return serverSuccess != null;
             }
             catch (Exception)
