@@ -74,8 +74,8 @@ namespace SolteVan.PortalParser
         {
             QueryString queryString = new QueryString();
             queryString.Address = String.Format("{0}/de/do_search/videos/suche/index-3188352,view,searchResult.html", ParserInformation.BaseAddress);
-            // The search term is inserted into the form data as given, without encoding.
-            queryString.Data = String.Format("ajaxRequest=true&itemsPerPage=50&pageNr={1}&q={0}", searchTerm, pageNumberOrOffset);
+            // The search term is URL-encoded before it is inserted into the form data.
+            queryString.Data = String.Format("ajaxRequest=true&itemsPerPage=50&pageNr={1}&q={0}", HttpUtility.UrlEncode(searchTerm), pageNumberOrOffset);
             return queryString;
         }
 
