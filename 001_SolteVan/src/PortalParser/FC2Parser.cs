@@ -395,7 +395,7 @@ namespace SolteVan.PortalParser
             // Host is a restricted header, and WebHeaderCollection.Set would throw for it. The
             // internal ChangeInternal method is called by reflection to set it anyway. This
             // depends on that non-public member being present in the framework.
-            loginRequest.Headers.GetType().InvokeMember("ChangeInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, loginRequest.Headers, new object[] { "Host", "http://video.fc2.com" });
+            loginRequest.Headers.GetType().InvokeMember("ChangeInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, loginRequest.Headers, new object[] { "Host", loginRequest.RequestUri.Host });
             loginRequest.KeepAlive = true;
             loginRequest.Method = "POST";
             loginRequest.Referer = "http://fc2.com/de/login.php?ref=video";
@@ -422,12 +422,17 @@ namespace SolteVan.PortalParser
 
             // The login answer redirects by script, not by HTTP status. The target is cut out from
             // between "self.location.href='" and the next quote, and the second request follows
-            // it. Without the marker, page still holds the whole HTML.
+            // it. Without the marker, no second request is made.
             string substr = "self.location.href='";
             if (page.ToLower().Contains(substr))
             {
                 page = page.Remove(0, page.ToLower().IndexOf(substr) + substr.Length);
                 page = page.Remove(page.IndexOf("'"));
+            }
+            else
+            {
+                response.Close();
+                return cookies;
             }
 
             response.Close();
@@ -437,7 +442,7 @@ namespace SolteVan.PortalParser
             loginRequest.Accept = "text/html, application/xhtml+xml, */*";
             loginRequest.AllowAutoRedirect = true;
             loginRequest.CookieContainer = cookies;
-            loginRequest.Headers.GetType().InvokeMember("ChangeInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, loginRequest.Headers, new object[] { "Host", "http://video.fc2.com" });
+            loginRequest.Headers.GetType().InvokeMember("ChangeInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, loginRequest.Headers, new object[] { "Host", loginRequest.RequestUri.Host });
             loginRequest.KeepAlive = true;
             loginRequest.Method = "GET";
             loginRequest.Referer = "https://secure.id.fc2.com/index.php?mode=login&switch_language=de";
@@ -458,11 +463,13 @@ namespace SolteVan.PortalParser
             }
             if (response.StatusCode != HttpStatusCode.OK)
             {
+                response.Close();
                 throw new WebException("Error while LogIn: " + response.StatusCode);
             }
 
             sr = new StreamReader(dataStream);
             page = sr.ReadToEnd();
+            sr.Close();
             response.Close();
 
             // Only the cookies matter here. The page that was read is discarded.
@@ -484,7 +491,7 @@ namespace SolteVan.PortalParser
                 httpRequest.Headers = header;
                 httpRequest.Accept = "text/html, application/xhtml+xml, */*";
                 httpRequest.ContentType = "application/x-www-form-urlencoded";
-                httpRequest.Headers.GetType().InvokeMember("ChangeInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, httpRequest.Headers, new object[] { "Host", "http://video.fc2.com" });
+                httpRequest.Headers.GetType().InvokeMember("ChangeInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, httpRequest.Headers, new object[] { "Host", httpRequest.RequestUri.Host });
                 httpRequest.KeepAlive = true;
                 httpRequest.Method = "GET";
                 httpRequest.Referer = "http://video.fc2.com/";
@@ -539,9 +546,12 @@ namespace SolteVan.PortalParser
         {
             HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(address);
             httpWebRequest.CookieContainer = cookies;
-            HttpWebResponse otj = (HttpWebResponse)httpWebRequest.GetResponse();
-            string otjstr = new StreamReader(otj.GetResponseStream()).ReadToEnd().ToString();
-            otj.Close();
+            string otjstr;
+            using (HttpWebResponse otj = (HttpWebResponse)httpWebRequest.GetResponse())
+            using (StreamReader otjReader = new StreamReader(otj.GetResponseStream()))
+            {
+                otjstr = otjReader.ReadToEnd().ToString();
+            }
 
             return otjstr;
         }
