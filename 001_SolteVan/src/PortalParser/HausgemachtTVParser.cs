@@ -106,8 +106,8 @@ namespace SolteVan.PortalParser
             // A page size of 12 is fixed in the query; npos carries the value passed as
             // pageNumberOrOffset.
             queryString.Address = string.Format("{0}/showSearchResult.php", ParserInformation.BaseAddress);
-            // The search term is inserted without encoding.
-            queryString.Data = string.Format("searchtext={0}&count=12&npos={1}", searchTerm, pageNumberOrOffset);
+            // The search term is URL-encoded before it is inserted.
+            queryString.Data = string.Format("searchtext={0}&count=12&npos={1}", HttpUtility.UrlEncode(searchTerm), pageNumberOrOffset);
             return queryString;
         }
 
