@@ -75,9 +75,10 @@ namespace SolteVan.PortalParser
                 }
                 else if (bReadToken == true) // read value
                 {
-                    // A value ends at its matching closer, or at a comma when it is a bare value;
-                    // the closing character itself is never added to the value.
-                    if (jsonSignArray[i].Equals(cNextCharacter))
+                    // A value ends at its matching closer, or at a comma or the closing brace when it
+                    // is a bare value; the closing character itself is never added to the value.
+                    if ((jsonSignArray[i].Equals(cNextCharacter) && !(cNextCharacter == '\"' && isEscaped(sValue)))
+                        || (cNextCharacter == ',' && jsonSignArray[i].Equals('}')))
                     {
                         // For Example: "y":["true"], Last Character should be '\"' but this
                         // function expect that the next chacracter is a ']'
@@ -93,19 +94,19 @@ namespace SolteVan.PortalParser
                         else
                         {
                             --iLastArrayCount;
+                            sValue += jsonSignArray[i];
                         }
                     }
                     else
                     {
                         // For Example: [[8, 9]] is an complex array which is wrong if we did only
                         // search for the next ']' character.
-                        if (jsonSignArray[i].Equals(lastToken))
+                        if (jsonSignArray[i].Equals(lastToken) && lastToken != cNextCharacter)
                         {
-                            // For a nested opener of the same kind, the opener itself is not added
-                            // to the value.
+                            // A nested opener of the same kind is counted and also added to the
+                            // value.
                             ++iLastArrayCount;
                         }
-                        else
                         sValue += jsonSignArray[i];
                     }
                 }
@@ -143,6 +144,16 @@ namespace SolteVan.PortalParser
                     bReadToken = true;
                 }
             }
+        }
+
+        private static bool isEscaped(string value)
+        {
+            int count = 0;
+            for (int j = value.Length - 1; j >= 0 && value[j] == '\\'; --j)
+            {
+                ++count;
+            }
+            return count % 2 == 1;
         }
     }
 
