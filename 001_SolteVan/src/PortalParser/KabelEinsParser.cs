@@ -147,10 +147,9 @@ namespace SolteVan.PortalParser
         {
             QueryString queryString = new QueryString();
             queryString.Address = string.Format("{0}/suche", ParserInformation.BaseAddress);
-            // The page number goes into p and the search term is inserted as is, without URL
-            // encoding. The results count is not sent, so the page size is whatever the portal
-            // uses.
-            queryString.Data = string.Format("p={0}&s={1}&searchtype=video", pageNumberOrOffset, searchTerm);
+            // The page number goes into p and the search term is inserted URL encoded. The
+            // results count is not sent, so the page size is whatever the portal uses.
+            queryString.Data = string.Format("p={0}&s={1}&searchtype=video", pageNumberOrOffset, HttpUtility.UrlEncode(searchTerm));
 
             return queryString;
         }
