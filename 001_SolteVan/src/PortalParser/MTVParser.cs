@@ -58,10 +58,10 @@ namespace SolteVan.PortalParser {
 
         protected override QueryString getVideoSearchQueryString(string searchTerm, int pageNumberOrOffset, int results, bool SearchHDOnly) {
             QueryString qs = new QueryString();
-            // The search term goes into the query without encoding, so spaces or ampersands pass
-            // through unchanged.
+            // The search term is escaped before it goes into the query, so spaces or ampersands
+            // stay part of the term.
             qs.Address = string.Format("{0}/search/video/", ParserInformation.BaseAddress);
-            qs.Data = string.Format("q={0}&page={1}", searchTerm, pageNumberOrOffset.ToString());
+            qs.Data = string.Format("q={0}&page={1}", Uri.EscapeDataString(searchTerm), pageNumberOrOffset.ToString());
             return qs;
         }
 
