@@ -150,7 +150,7 @@ namespace SolteVan.PortalParser {
             // UnknownError.
             if (videoItemResult.VideoItem == null && videoItemResult.ExtractionResult == VideoItemExtractionResult2.Count) {
                 videoItemResult.ExtractionResult = VideoItemExtractionResult2.UnknownError;
-            } else if (videoItemResult.VideoItem == null && videoItemResult.ExtractionResult != VideoItemExtractionResult2.Count) {
+            } else if (videoItemResult.VideoItem == null && videoItemResult.ExtractionResult != VideoItemExtractionResult2.Count && videoItemResult.ExtractionResult != VideoItemExtractionResult2.UnknownError) {
                 videoItemResult.ExtractionResult = VideoItemExtractionResult2.ProtectedContent;
             } else if (videoItemResult.ExtractionResult == VideoItemExtractionResult2.Count) {
                 videoItemResult.ExtractionResult = VideoItemExtractionResult2.ContentFound;
