@@ -169,9 +169,10 @@ namespace SolteVan.PortalParser {
 
                 do {
                     matchCount = 0;
+                    int videosBefore = ret.Videos.Count;
                     // The query ignores the page number and result count, so every iteration sends
-                    // the same request; the loop only ends through the count, a duplicate or an
-                    // empty page.
+                    // the same request; the loop only ends through the count, a duplicate, an
+                    // empty page or a page that adds no item.
                     QueryString qry = this.getVideoSearchQueryString(searchTerm, pageCount, wantedResultCount, SearchHDOnly);
                     sb = this.MakeRequestAndGetResponseText(qry, "Get", "text/html", ParserInformation.Encoding);
 
@@ -266,7 +267,7 @@ namespace SolteVan.PortalParser {
                     // matchCount holds only the last pattern's count; zero there ends the loop
                     // even when resultCount is still positive, which stops endless requests on an
                     // empty page.
-                    if (matchCount == 0) {
+                    if (matchCount == 0 || ret.Videos.Count == videosBefore) {
                         // there was no info. prevent OoM's
                         resultCount = 0;
                     }
