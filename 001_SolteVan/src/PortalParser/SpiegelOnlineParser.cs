@@ -77,7 +77,7 @@ namespace SolteVan.PortalParser
             qs.Address = string.Format("{0}/video/suche/index.html", this.ParserInformation.BaseAddress);
             // The page number is placed in the pageNumber field, while offsets is always the fixed
             // value "154", whatever page is requested.
-            qs.Data = string.Format("suchbegriff={0}&offsets={2}&pageNumber={1}", searchTerm, pageNumberOrOffset.ToString(), "154");
+            qs.Data = string.Format("suchbegriff={0}&offsets={2}&pageNumber={1}", HttpUtility.UrlEncode(searchTerm), pageNumberOrOffset.ToString(), "154");
 
             return qs;
         }
