@@ -335,9 +335,9 @@ namespace SolteVan.PortalParser
                     VideoInfo2 video = new VideoInfo2();
                     video.Url = actualUrl;
                     // The extension is taken from the path before the query string. If the URL has
-                    // no '?', IndexOf returns -1, Substring throws, and the catch reports
-                    // UnknownError.
-                    video.Extension = Path.GetExtension(video.Url.Substring(0, video.Url.IndexOf("?")));
+                    // no '?', the whole URL is used.
+                    int queryStart = video.Url.IndexOf("?");
+                    video.Extension = Path.GetExtension(queryStart < 0 ? video.Url : video.Url.Substring(0, queryStart));
                     videoItem.Videos.Add(video);
                 }
             }
