@@ -72,9 +72,9 @@ namespace SolteVan.PortalParser
             // The search posts a list-style, full-text, audio/video query sorted by newest. The
             // offset is the number of hits already consumed, not a page number.
             qs.Address = string.Format( @"{0}/mediathek/html/regional/suche/index.xml", ParserInformation.BaseAddress );
-            // The search term is inserted as given, without URL encoding. The results count and
+            // The search term is URL-encoded before it is inserted. The results count and
             // SearchHDOnly arguments do not affect the query.
-            qs.Data = string.Format( @"wsSucheAusgabe=liste&wsSucheSuchart=volltext&wsSucheBegriff={0}&wsSucheMedium=av&rankingvisible=newest&offset={1}&suche_submit=5", searchTerm, pageNumberOrOffset.ToString() );
+            qs.Data = string.Format( @"wsSucheAusgabe=liste&wsSucheSuchart=volltext&wsSucheBegriff={0}&wsSucheMedium=av&rankingvisible=newest&offset={1}&suche_submit=5", Uri.EscapeDataString( searchTerm ), pageNumberOrOffset.ToString() );
             return qs;
         }
 
