@@ -189,19 +189,20 @@ namespace VideoSites
             {
             }
 
-            // Set to the folder first, because removeDownloadedHtmlFiles cuts the path back at the
-            // last backslash.
-            sFlvUrlFilePath = sApplicationPath;
+            // Set to the folder with a trailing backslash first, because removeDownloadedHtmlFiles
+            // cuts the path back at the last backslash.
+            sFlvUrlFilePath = sApplicationPath + "\\";
 
             try
             {
-                // Deletes every .hvs file in the parent of the application folder, not in the
-                // folder itself.
+                // Deletes every .hvs file in the application folder itself.
                 this.removeDownloadedHtmlFiles();
             }
             catch
             {
             }
+
+            sFlvUrlFilePath = sApplicationPath;
 
             // Picks the first free name: flvhtml_0000.hvs, then flvhtml_0001.hvs and so on.
             int i = 0;
