@@ -332,7 +332,7 @@ namespace SolteVan.VideoSites2
         }
 
         /// <summary>
-        /// Two nulls are equal. A null on the left only calls Equals on a null reference.
+        /// Two nulls are equal. A null on one side only is unequal.
         /// </summary>
         public static bool operator == ( ParserInformation2 info1, ParserInformation2 info2 )
         {
@@ -341,7 +341,7 @@ namespace SolteVan.VideoSites2
                 return true;
             }
 
-            return info1.Equals( info2 );
+            return !ReferenceEquals( info1, null ) && info1.Equals( info2 );
         }
 
         public static bool operator != ( ParserInformation2 info1, ParserInformation2 info2 )
