@@ -78,12 +78,13 @@ namespace SolteVan.VideoSites2
 
         /// <summary>
         /// Both null gives true. If only the right side is null, Equals returns false. If the left
-        /// side is null and the right is not, calling Equals on null throws NullReferenceException.
+        /// side is null and the right is not, the result is false.
         /// </summary>
         public static bool operator ==(PlaylistSearchResult2 result1, PlaylistSearchResult2 result2)
         {
             // If both are null, or both are same instance, return true.
             if (Object.ReferenceEquals(result1, null) && Object.ReferenceEquals(result2, null)) { return true; }
+            if (Object.ReferenceEquals(result1, null)) { return false; }
 
             return result1.Equals(result2);
         }
