@@ -94,13 +94,13 @@ namespace SolteVan.VideoSites2
         #region Overloads (==, !=, Equals, GetHashCode)
 
         /// <summary>
-        /// Both null gives true. A null left side with a non-null right side calls Equals on null
-        /// and throws NullReferenceException.
+        /// Both null gives true. A null left side with a non-null right side gives false.
         /// </summary>
         public static bool operator ==(ProtocolType2 type1, ProtocolType2 type2)
         {
             // If both are null, or both are same instance, return true.
             if (Object.ReferenceEquals(type1, null) && Object.ReferenceEquals(type2, null)) { return true; }
+            if (Object.ReferenceEquals(type1, null)) { return false; }
 
             return type1.Equals(type2);
         }
