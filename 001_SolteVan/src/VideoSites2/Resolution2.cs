@@ -119,13 +119,13 @@ namespace SolteVan.VideoSites2
         }
 
         /// <summary>
-        /// Two nulls are equal. A null on the left only is passed to Equals on a null reference.
+        /// Two nulls are equal. A null on one side only is unequal.
         /// </summary>
         public static bool operator == ( Resolution2 res1, Resolution2 res2 )
         {
-            if(ReferenceEquals( res1, null ) && ReferenceEquals( res2, null ))
+            if(ReferenceEquals( res1, null ))
             {
-                return true;
+                return ReferenceEquals( res2, null );
             }
 
             return res1.Equals( res2 );
