@@ -139,13 +139,13 @@ namespace SolteVan.VideoSites2
         #region Overloads (==, !=, Equals, GetHashCode)
 
         /// <summary>
-        /// Both null gives true. If the left side is null and the right is not, Equals is called on
-        /// null and throws NullReferenceException.
+        /// Both null gives true. If the left side is null and the right is not, the result is false.
         /// </summary>
         public static bool operator ==(ResolvedPlaylistResult2 result1, ResolvedPlaylistResult2 result2)
         {
             // If both are null, or both are same instance, return true.
             if (Object.ReferenceEquals(result1, null) && Object.ReferenceEquals(result2, null)) { return true; }
+            if (Object.ReferenceEquals(result1, null)) { return false; }
 
             return result1.Equals(result2);
         }
