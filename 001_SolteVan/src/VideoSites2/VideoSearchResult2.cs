@@ -27,9 +27,9 @@ namespace SolteVan.VideoSites2
             set
             {
                 _videos = value;
-                // The notification uses the name "Results" rather than the property name, so
-                // bindings to "Videos" receive no change notice.
-                OnPropertyChanged("Results");
+                // The notification uses the property name, so
+                // bindings to "Videos" receive the change notice.
+                OnPropertyChanged("Videos");
             }
         }
 
