@@ -686,7 +686,7 @@ namespace SolteVan.VideoSites2
 
             // Placeholder {0} is the width, {1} is the height and {2} is the player URL. The URL
             // appears twice, once in the movie param and once in the embed src, and it is inserted
-            // without any encoding.
+            // HTML attribute encoded.
             objectTag = "<object width=\"{0}\" height=\"{1}\"><param name=\"quality\" value=\"high\" />";
             objectTag += "<param name=\"bgcolor\" value=\"#B7C0C7\" />";
             objectTag += "<param name=\"movie\" value=\"{2}\"></param>";
@@ -694,7 +694,7 @@ namespace SolteVan.VideoSites2
 
             // With a URL of "x", the output starts with <object width="434" height="336"> and ends
             // with an embed tag whose src is "x".
-            objectTag = String.Format(objectTag, width, height, embeddedUrl);
+            objectTag = String.Format(objectTag, width, height, HttpUtility.HtmlAttributeEncode(embeddedUrl));
             return objectTag;
         }
 
@@ -825,9 +825,9 @@ namespace SolteVan.VideoSites2
                     // including any leading "?".
                     request = (HttpWebRequest)WebRequest.Create(QueryString.Address);
                     request.Method = "Post";
-                    // ContentLength is the character count of Data. It must be set before
+                    // ContentLength is the UTF-8 byte count of Data. It must be set before
                     // GetRequestStream, because the length cannot change once the stream is open.
-                    request.ContentLength = QueryString.Data.Length;
+                    request.ContentLength = System.Text.Encoding.UTF8.GetByteCount(QueryString.Data);
                     using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
                     {
                         writer.Write(QueryString.Data);
