@@ -638,12 +638,11 @@ namespace SolteVan.VideoSites2
                 // result and still raises both the started and the ended events.
                 foreach (PortalType2 portalType in portalTypes)
                 {
-                    // A parser that lists several of the requested types is searched once for each
-                    // matching type. The second result under the same key then makes Results.Add
-                    // throw, which ends the whole search and leaves the failure in res.Exception.
+                    // A parser that lists several of the requested types is searched only once;
+                    // later matching types skip a parser whose result is already stored.
                     foreach (KeyValuePair<string, VideoSiteParserBase2> kvp in ParserInstanceManager)
                     {
-                        if (kvp.Value.ParserInformation.PortalTypes.Contains<PortalType2>(portalType))
+                        if (!res.Results.ContainsKey(kvp.Key) && kvp.Value.ParserInformation.PortalTypes.Contains<PortalType2>(portalType))
                         {
                             // Inactive parsers are searched only while the core is in check mode.
                             if ((kvp.Value.ParserInformation.Active == true) || IsCheckMode == true)
@@ -994,8 +993,13 @@ namespace SolteVan.VideoSites2
                 throw new CoreNotInitiatedException();
             }
 
+            if (playlistSearchResult == null)
+            {
+                throw new ArgumentNullException("playlistSearchResult");
+            }
+
             // res stays null when the URL is not a playlist of the matched parser, when the parser
-            // returns no playlist, or when any step throws, including a null argument.
+            // returns no playlist, or when finding the playlist throws.
             ResolvedPlaylistResult2 res = null;
 
             try
@@ -1013,10 +1017,21 @@ namespace SolteVan.VideoSites2
 
                         foreach (VideoSearchResultItem2 r in result.Videos)
                         {
-                            // Videos are resolved one after another. One failure drops the whole
-                            // playlist, including videos that were already resolved, because the
-                            // catch leaves res null.
-                            res.VideoItems.Add(this.ParserInstanceManager[ParserName].getVideoItem(r));                            
+                            // Videos are resolved one after another. A video that fails is kept
+                            // as an entry marked UnknownError that carries the exception.
+                            try
+                            {
+                                res.VideoItems.Add(this.ParserInstanceManager[ParserName].getVideoItem(r));
+                            }
+                            catch (Exception ex)
+                            {
+                                VideoItemResult2 failed = new VideoItemResult2();
+                                failed.ExtractionResult = VideoItemExtractionResult2.UnknownError;
+                                failed.SearchResultItem = r;
+                                failed.Exception = ex;
+                                failed.VideoItem = null;
+                                res.VideoItems.Add(failed);
+                            }
                         }
                     }
                 }
