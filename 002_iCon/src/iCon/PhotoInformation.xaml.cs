@@ -26,6 +26,7 @@ namespace iCon
                 System.Drawing.Image img;
                 BitmapImage bi = new BitmapImage(new Uri(pitem.FileLink));
                 img = System.Drawing.Image.FromFile(pitem.FileLink);
+                img.Dispose();
 
                 this.imgCover.Source = bi;
             }
