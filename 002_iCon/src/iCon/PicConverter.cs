@@ -58,7 +58,7 @@ namespace iCon
     public void saveImageAs()
     {
       // Originalbild laden
-      Image imageSource = Image.FromFile(m_sSourcePath);
+      using (Image imageSource = Image.FromFile(m_sSourcePath))
 
       
       // Keep-size and stretch both draw the whole source into the target box and ignore
@@ -77,6 +77,7 @@ namespace iCon
 
         // Bild speichern
         convertedImage.Save(m_sTargetPath, m_format);
+        convertedImage.Dispose();
       }
       else
       {
@@ -120,6 +121,7 @@ namespace iCon
 
           // Bild speichern
           convertedImage.Save(m_sTargetPath, m_format);
+          convertedImage.Dispose();
         }
         else if ((dImageProportion / dRefProportion) < 1.0f)
         {
@@ -150,6 +152,7 @@ namespace iCon
 
           // Bild speichern
           convertedImage.Save(m_sTargetPath, m_format);
+          convertedImage.Dispose();
         }
         else // => ratio = 1
         {
@@ -161,6 +164,7 @@ namespace iCon
 
             // Bild speichern
             convertedImage.Save(m_sTargetPath, m_format);
+            convertedImage.Dispose();
         }
       }
     }
