@@ -210,7 +210,9 @@ namespace iCon
             // Keeps the text after the last backslash, then drops the last extension. For
             // "C:\Pics\a.b.jpg" the name is "a.b" and the format is "jpg".
             string tmpFilename = sInputFile.Remove(0, sInputFile.LastIndexOf("\\") + 1);
-            tmpFilename = tmpFilename.Remove(tmpFilename.LastIndexOf("."));
+            int iDot = tmpFilename.LastIndexOf(".");
+            if (iDot >= 0)
+                tmpFilename = tmpFilename.Remove(iDot);
             string tmpFileformat = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
             System.IO.FileInfo tmpFile = new System.IO.FileInfo(sInputFile);
             long tmpFileSize = tmpFile.Length;
@@ -230,10 +232,12 @@ namespace iCon
                 // again.
                 try
                 {
-                    System.Drawing.Image img = System.Drawing.Image.FromFile(NewItem.FileLink);
-                    NewItem.FileResolution = img.Width.ToString() + " x " + img.Height.ToString();
-                    ReadExifData(img.PropertyItems, NewItem);
-                    NewItem.ExifLoaded = true;
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(NewItem.FileLink))
+                    {
+                        NewItem.FileResolution = img.Width.ToString() + " x " + img.Height.ToString();
+                        ReadExifData(img.PropertyItems, NewItem);
+                        NewItem.ExifLoaded = true;
+                    }
                 }
                 catch { }
             }
@@ -510,11 +514,13 @@ namespace iCon
             {
                 try
                 {
-                    System.Drawing.Image img = System.Drawing.Image.FromFile(NewItem.FileLink);
-                    NewItem.FileResolution = img.Width.ToString() + " x " + img.Height.ToString();
-                    // exif reading
-                    ReadExifData(img.PropertyItems, NewItem);
-                    NewItem.ExifLoaded = true;
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(NewItem.FileLink))
+                    {
+                        NewItem.FileResolution = img.Width.ToString() + " x " + img.Height.ToString();
+                        // exif reading
+                        ReadExifData(img.PropertyItems, NewItem);
+                        NewItem.ExifLoaded = true;
+                    }
                 }
                 catch { }
             }
