@@ -648,8 +648,8 @@ namespace iCon
         }
 
         /// <summary>
-        /// Also runs after a cancel or an error. Errors are not checked, so a failed download still
-        /// counts as done and the chain moves on.
+        /// Also runs after a cancel or an error. A failed download keeps its check mark, shows the
+        /// error, loses its partial file, and the chain moves on.
         /// </summary>
         private void DownloadFileCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
@@ -658,6 +658,16 @@ namespace iCon
             {
                 // Get the info
                 DownloadData.FlashVideo oVideo = ((ObservableCollection<DownloadData.FlashVideo>)listViewDownload.ItemsSource)[DownloadIndex];
+
+                if (e.Error != null)
+                {
+                    oVideo.IsDownloading = false;
+                    oVideo.Status = e.Error.Message;
+                    File.Delete(sCurDownloadPath);
+                    DownloadIndex++;
+                    DownloadVideo();
+                    return;
+                }
 
                 // Update progress
                 oVideo.ProgressValue = 100;
@@ -819,7 +829,7 @@ namespace iCon
             }
 
             // Cancel download if available
-            if (VideoDownloadClient != null)
+            if (VideoDownloadClient != null && bDownloading)
             {
                 try
                 {
