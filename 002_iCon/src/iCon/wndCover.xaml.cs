@@ -320,7 +320,7 @@ namespace iCon
                     cmpFileLink = mainWindow.g_sCoverPath + System.IO.Path.GetRandomFileName() + ".jpg";
                     client.DownloadFile(cCoverListItem.FileLink, cmpFileLink);
                 }
-                catch { }
+                catch { return; }
             }
 
             else
