@@ -141,6 +141,8 @@ namespace iCon
 
 		private void btnClose_Click(object sender, RoutedEventArgs e)
 		{
+			bCanceled = true;
+			if (downloadClient != null) downloadClient.CancelAsync();
 			this.DialogResult = false;
 		}
 
@@ -169,7 +171,7 @@ namespace iCon
 
 			// unlock the buttons...
 			this.btnDownload.IsEnabled = true;
-			this.DialogResult = true;
+			this.DialogResult = (e.Error == null && !e.Cancelled);
 
 			// we're done...
 		} // updateProductDownloadCompletedCallback
