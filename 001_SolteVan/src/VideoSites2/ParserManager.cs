@@ -150,7 +150,7 @@ namespace SolteVan.VideoSites2
             try
             {
                 FileInfo result = UpdatePortalDefinitionsFromServer(url, destinationPath);
-                if (result == null)
+                if (result == null && !File.Exists(destinationPath))
                 {
                     result = UpdatePortalDefinitionsFromFallback(destinationPath);
                 }
