@@ -93,13 +93,13 @@ namespace SolteVan.PortalParser
 
         /// <summary>
         /// The results count and the HD flag are ignored; the page size comes from the fixed
-        /// detail=40 and goto carries the 1-based page number. The search term is inserted without
-        /// URL encoding.
+        /// detail=40 and goto carries the 1-based page number. The search term is inserted URL
+        /// encoded.
         /// </summary>
         protected override QueryString getVideoSearchQueryString(string searchTerm, int pageNumberOrOffset, int results, bool SearchHDOnly) {
             QueryString qs = new QueryString();
             qs.Address = string.Format("{0}/ard/servlet/content/3517006",ParserInformation.BaseAddress);
-            qs.Data = string.Format("detail=40&s={0}&inhalt=tv&goto={1}", searchTerm, pageNumberOrOffset);
+            qs.Data = string.Format("detail=40&s={0}&inhalt=tv&goto={1}", Uri.EscapeDataString(searchTerm), pageNumberOrOffset);
             return qs;
         }
 

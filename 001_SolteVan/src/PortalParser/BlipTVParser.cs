@@ -332,9 +332,8 @@ namespace SolteVan.PortalParser
         protected override QueryString getVideoSearchQueryString(string searchTerm, int pageNumberOrOffset, int results, bool SearchHDOnly)
         {
             string actionUrl = string.Format("{0}/search/get_episode_results", base.ParserInformation.BaseAddress);
-            // The term is inserted as given, with no URL encoding; page is 1-based from the
-            // caller.
-            string queryString = string.Format("q={0}&page={1}&no_wrap=1", searchTerm, pageNumberOrOffset.ToString());
+            // The term is inserted URL encoded; page is 1-based from the caller.
+            string queryString = string.Format("q={0}&page={1}&no_wrap=1", Uri.EscapeDataString(searchTerm), pageNumberOrOffset.ToString());
             QueryString qstr = new QueryString(actionUrl, queryString);
             return qstr;
         }

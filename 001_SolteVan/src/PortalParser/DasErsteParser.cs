@@ -117,9 +117,9 @@ namespace SolteVan.PortalParser
 			QueryString searchString = new QueryString();
 			// AJAX search endpoint; the page number travels as goto.
 			searchString.Address = String.Format(@"{0}/daserste/servlet/ajax/suche", ParserInformation.BaseAddress);
-			// The search term is inserted without URL encoding. Date and show filters are sent
+			// The search term is inserted URL encoded. Date and show filters are sent
 			// empty, which searches all clips.
-			searchString.Data = String.Format(@"goto={0}&view=list&s={1}&sendung=&datumVon=&datumBis=&clipSearchFilter=allClips", pageNumberOrOffset, searchTerm);
+			searchString.Data = String.Format(@"goto={0}&view=list&s={1}&sendung=&datumVon=&datumBis=&clipSearchFilter=allClips", pageNumberOrOffset, Uri.EscapeDataString(searchTerm));
 			return searchString;			
 		}
 

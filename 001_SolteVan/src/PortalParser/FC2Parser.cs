@@ -139,7 +139,7 @@ namespace SolteVan.PortalParser
             string address = string.Format("{0}/movie_search.php", this.ParserInformation.BaseAddress);
             // page is a 1-based page number, starting at 1 in getVideoSearchResult. The results
             // count is not sent.
-            string queryString = string.Format(@"isadult=&ordertype=0&usetime=0&timestart=0&timeend=0&keyword={0}&opentype=1&page={1}", searchTerm, pageNumberOrOffset);
+            string queryString = string.Format(@"isadult=&ordertype=0&usetime=0&timestart=0&timeend=0&keyword={0}&opentype=1&page={1}", Uri.EscapeDataString(searchTerm), pageNumberOrOffset);
             QueryString qs = new QueryString(address, queryString);
             return qs;
         }

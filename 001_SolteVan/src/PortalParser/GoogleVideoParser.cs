@@ -412,7 +412,7 @@ namespace SolteVan.PortalParser
             SolteVan.Representations.QueryString qs = new SolteVan.Representations.QueryString();
             qs.Address = string.Format("http://www.google.com/search", this.ParserInformation.BaseAddress);
 
-            qs.Data = string.Format("q={0}+site%3Agoogle.com&tbm=vid&tbo=p&num=10#q={0}+site:google.com&tbm=vid&start={1}", searchTerm, pageNumberOrOffset.ToString());
+            qs.Data = string.Format("q={0}+site%3Agoogle.com&tbm=vid&tbo=p&num=10#q={0}+site:google.com&tbm=vid&start={1}", HttpUtility.UrlEncode(searchTerm), pageNumberOrOffset.ToString());
             
             return qs;
         }

@@ -99,9 +99,9 @@ namespace SolteVan.PortalParser
 			QueryString searchString = new QueryString();
 			// Data is the query part; QueryString joins it to the address with its own '?'.
 			searchString.Address = String.Format("{0}/mediathek/suche/mediatheksuche102.html", ParserInformation.BaseAddress);
-			// The search term is inserted without URL encoding, so characters such as '&' or
-			// spaces reach the server as typed. Paging starts at 1.
-			searchString.Data = String.Format("q={0}&type=video&page={1}", searchTerm, pageNumberOrOffset);
+			// The search term is inserted URL encoded, so characters such as '&' or spaces stay
+			// part of the term. Paging starts at 1.
+			searchString.Data = String.Format("q={0}&type=video&page={1}", Uri.EscapeDataString(searchTerm), pageNumberOrOffset);
 			return searchString;			
 		}
 

@@ -80,7 +80,7 @@ namespace SolteVan.PortalParser
         {
             QueryString qs = new QueryString();
             qs.Address = String.Format("{0}/suche/", ParserInformation.BaseAddress);
-            qs.Data = String.Format("q={0}&a=search&sdd=&sdm=&sdy=&edd=&edm=&edy=&qwg=&qw=&qa=&at=v&s={1}", searchTerm, pageNumberOrOffset.ToString());
+            qs.Data = String.Format("q={0}&a=search&sdd=&sdm=&sdy=&edd=&edm=&edy=&qwg=&qw=&qa=&at=v&s={1}", Uri.EscapeDataString(searchTerm), pageNumberOrOffset.ToString());
             
             return qs;
         }

@@ -109,7 +109,7 @@ namespace SolteVan.PortalParser
 
             Result.Address = String.Format("{0}/suche", this.ParserInformation.BaseAddress);
             // Page numbers start at 1, as set by the search loop.
-            Result.Data = String.Format("query={0};sort=re&page={1}", searchTerm, pageNumberOrOffset);
+            Result.Data = String.Format("query={0};sort=re&page={1}", Uri.EscapeDataString(searchTerm), pageNumberOrOffset);
 
             return Result;
         }

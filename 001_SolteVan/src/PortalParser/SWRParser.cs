@@ -58,9 +58,8 @@ namespace SolteVan.PortalParser {
         protected override QueryString getVideoSearchQueryString(string searchTerm, int pageNumberOrOffset, int results, bool SearchHDOnly) {
             var tmp = new QueryString();
             tmp.Address = string.Format("{0}/suche.htm", ParserInformation.BaseAddress);
-            // The search term is inserted unencoded; spaces or ampersands in it reach the form
-            // data as they are.
-            tmp.Data = string.Format("Suchen.x=0&Suchen.y=0&econt={0}", searchTerm);
+            // The search term is inserted URL encoded, so spaces or ampersands stay part of it.
+            tmp.Data = string.Format("Suchen.x=0&Suchen.y=0&econt={0}", Uri.EscapeDataString(searchTerm));
             return tmp;
         }
 

@@ -106,10 +106,10 @@ namespace SolteVan.PortalParser
             // number of hits taken from each response.
             QueryString queryString = new QueryString();
             queryString.Address = string.Format("{0}/ZDFmediathek/suche", ParserInformation.BaseAddress);
-            // The search term is inserted without encoding, so characters such as '&' or spaces
-            // reach the server as they are. flash=off requests the plain HTML result list that the
+            // The search term is inserted URL encoded, so characters such as '&' or spaces stay
+            // part of the term. flash=off requests the plain HTML result list that the
             // search pattern is written for.
-            queryString.Data = string.Format("sucheText={0}&offset={1}&flash=off", searchTerm, pageNumberOrOffset);
+            queryString.Data = string.Format("sucheText={0}&offset={1}&flash=off", Uri.EscapeDataString(searchTerm), pageNumberOrOffset);
             return queryString;
         }
 
