@@ -99,7 +99,9 @@ namespace iCon
 
             // file name and extension, for example "C:\Music\song.mp3" gives "song" and "MP3"
             string sFileName = sInputFile.Remove(0, sInputFile.LastIndexOf("\\") + 1);
-            sFileName = sFileName.Remove(sFileName.LastIndexOf("."));
+            int iDot = sFileName.LastIndexOf(".");
+            if (iDot >= 0)
+                sFileName = sFileName.Remove(iDot);
             newItem.FileName = sFileName;
             string sFileExtension = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
             newItem.FileFormat = sFileExtension.ToUpper();

@@ -855,7 +855,9 @@ using Freedb2;
 
             // collect generic file informations like file name and extension
             string sFileName = sInputFile.Remove(0, sInputFile.LastIndexOf("\\") + 1);
-            sFileName = sFileName.Remove(sFileName.LastIndexOf("."));
+            int iDot = sFileName.LastIndexOf(".");
+            if (iDot >= 0)
+                sFileName = sFileName.Remove(iDot);
             newItem.FileName = sFileName;
             string sFileExtension = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
             newItem.FileFormat = sFileExtension.ToUpper();
