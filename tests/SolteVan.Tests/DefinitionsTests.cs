@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using SolteVan.VideoSites2;
 using VideoSites;
@@ -27,6 +28,34 @@ namespace SolteVan.Tests
                 Assert.True(ParserManager.Instance.ContainsKey(name), name);
             }
             Assert.True(File.Exists(Path.Combine(TestEnvironment.DefinitionsFolder, "PortalDefinitions.xml")));
+        }
+
+        /// <summary>
+        /// A stale definitions file that is newer than the built-in copy stays when the update server
+        /// can't be reached (the stand-in answers 404), for the core and for the settings alike.
+        /// </summary>
+        [Fact]
+        public void NewerDefinitionsStayWhenTheServerCannotBeReached()
+        {
+            VideoSites2Core core = new VideoSites2Core();
+            Assert.True(core.Init());
+            string path = Path.Combine(TestEnvironment.DefinitionsFolder, "PortalDefinitions.xml");
+            string newer = File.ReadAllText(path).Replace("<Host url=\"youtube.com\"/>", "<Host url=\"youtube.com\"/><Host url=\"m.youtube.com\"/>");
+            try
+            {
+                foreach (Func<bool> load in new Func<bool>[] { core.Init, new ParserSettings().LoadSettings })
+                {
+                    File.WriteAllText(path, newer);
+                    File.SetLastWriteTime(path, DateTime.Now.AddMinutes(-10));
+                    Assert.True(load());
+                    Assert.Equal(newer, File.ReadAllText(path));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+                core.Init();
+            }
         }
 
         [Fact]
