@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using SolteVan.VideoSites2;
 using Xunit;
@@ -53,6 +54,32 @@ namespace SolteVan.Tests
             }
             Assert.True(result.Results.Keys.All(name => core.GetParserInformation(name).PortalTypes.Contains(video)));
             Assert.DoesNotContain("ARD", result.Results.Keys);
+        }
+
+        /// <summary>
+        /// A portal that lists both requested types is searched once, and the search goes on.
+        /// </summary>
+        [Fact]
+        public void SearchByTwoTypesSearchesAPortalOfBothOnce()
+        {
+            string devPath = Path.Combine(TestEnvironment.DefinitionsFolder, "PortalDefinitions.devxml");
+            File.WriteAllText(devPath,
+                "<PortalDefinitionList category=\"Dev\"><Portal id=\"1\" parser=\"YouTube\" displayName=\"YouTube\" baseHostAddress=\"http://www.youtube.com\" canSearch=\"true\" canDownload=\"true\" active=\"true\" supportsPlaylists=\"true\" maxParallelDownloads=\"2\" charSet=\"UTF-8\">" +
+                "<HostAddresses><Host url=\"www.youtube.com\"/></HostAddresses><SupportedProtocols><Protocol name=\"HTTP\"/></SupportedProtocols><SupportedContent><Content type=\"Video\"/><Content type=\"TV\"/></SupportedContent></Portal></PortalDefinitionList>");
+            try
+            {
+                VideoSites2Core core = StartCore();
+
+                VideoSearchByTypeResult2 result = core.SearchVideosByType("cat", 2, false, new PortalType2("Video"), new PortalType2("TV"));
+
+                Assert.Null(result.Exception);
+                Assert.Equal(CatalogueTitles("YouTube", "cat").Take(2), result.Results["YouTube"].Videos.Select(v => v.Title));
+            }
+            finally
+            {
+                File.Delete(devPath);
+                StartCore();
+            }
         }
 
         [Fact]
