@@ -96,5 +96,37 @@ namespace SolteVan.Tests
             Assert.Contains(item.VideoItem.Title, titles);
             Assert.NotEmpty(item.VideoItem.Videos);
         }
+
+        /// <summary>
+        /// The term reaches the portal whole: an '&amp;' in it must not cut it short to "dog ", which
+        /// would list the dog entries, as no catalogue entry holds the whole term.
+        /// </summary>
+        [Theory]
+        [InlineData("ARD")]
+        [InlineData("Arte")]
+        [InlineData("BlipTV")]
+        [InlineData("DasErste")]
+        [InlineData("FC2")]
+        [InlineData("GoogleVideo")]
+        [InlineData("HausgemachtTV")]
+        [InlineData("KabelEins")]
+        [InlineData("MDR")]
+        [InlineData("MTV")]
+        [InlineData("NTV")]
+        [InlineData("SF")]
+        [InlineData("SWR")]
+        [InlineData("SpiegelOnline")]
+        [InlineData("WDR")]
+        [InlineData("ZDF")]
+        public void CoreSearchSendsATermWithAnAmpersandWhole(string parser)
+        {
+            VideoSites2Core core = new VideoSites2Core();
+            Assert.True(core.Init());
+
+            VideoSearchResult2 result = core.SearchVideosByPortal(parser, "dog & cat", 2, false);
+
+            Assert.Null(result.Exception);
+            Assert.Equal(TestEnvironment.Catalogue.Search(parser, "dog & cat").Select(v => v.Title), result.Videos.Select(v => v.Title));
+        }
     }
 }
