@@ -216,11 +216,12 @@ namespace SolteVan.PortalParser
                                     try
                                     {
                                         // The extension is taken from the part of the URL before
-                                        // '?'. Without a '?', IndexOf returns -1 and Substring
-                                        // throws. With no location, Url is unset and the call
-                                        // fails. Both cases are swallowed and the stream is still
-                                        // added without an extension.
-                                        videoInf.Extension = Path.GetExtension(videoInf.Url.Substring(0, videoInf.Url.IndexOf("?")));
+                                        // '?', or from the whole URL when it has none. With no
+                                        // location, Url is unset and the call fails; that is
+                                        // swallowed and the stream is still added without an
+                                        // extension.
+                                        int queryStart = videoInf.Url.IndexOf("?");
+                                        videoInf.Extension = Path.GetExtension(queryStart < 0 ? videoInf.Url : videoInf.Url.Substring(0, queryStart));
                                     }
                                     catch (Exception) { }
                                     videoItem.Videos.Add(videoInf);
