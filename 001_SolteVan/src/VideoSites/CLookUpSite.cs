@@ -6,8 +6,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
-using m4h = SolteVan;
-using p31 = SolteVan.PortalParser;
 using r = SolteVan.Representations;
 using v2 = SolteVan.VideoSites2;
 
