@@ -387,16 +387,16 @@ namespace VideoSites
 
         private VideoInfo2 GetLowestResolutionVideo(VideoItem2 Item)
         {
-            VideoInfo2 HighestVi = Item.Videos[0];
+            VideoInfo2 LowestVi = Item.Videos[0];
 
             foreach (VideoInfo2 Vi in Item.Videos)
             {
-                if (Vi.Resolution.X < HighestVi.Resolution.X)
+                if (Vi.Resolution.X < LowestVi.Resolution.X)
                 {
-                    HighestVi = Vi;
+                    LowestVi = Vi;
                 }
             }
-            return HighestVi;
+            return LowestVi;
         }
 
         private QueryResult mapExtractionToQueryResult(VideoItemResult2 Item)

@@ -200,9 +200,9 @@ namespace SolteVan.VideoSites2
                         {
                             int count = 0;
                             byte[] buffer = new byte[4096];
-                            using (Stream requestStream = response.GetResponseStream())
+                            using (Stream responseStream = response.GetResponseStream())
                             {
-                                while ((count = requestStream.Read(buffer, 0, 4096)) != 0)
+                                while ((count = responseStream.Read(buffer, 0, 4096)) != 0)
                                 {
                                     stream.Write(buffer, 0, count);
                                 }
@@ -448,8 +448,8 @@ namespace SolteVan.VideoSites2
         {
             if (parserInfo != null)
             {
-                Assembly EntryAssembly = Assembly.GetExecutingAssembly();
-                Type[] availableTypes = EntryAssembly.GetTypes();
+                Assembly executingAssembly = Assembly.GetExecutingAssembly();
+                Type[] availableTypes = executingAssembly.GetTypes();
                 foreach (Type t in availableTypes)
                 {
                     if (t.BaseType == typeof(VideoSiteParserBase2))
