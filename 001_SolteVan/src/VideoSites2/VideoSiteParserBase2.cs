@@ -708,9 +708,7 @@ namespace SolteVan.VideoSites2
         {
             // This hook currently returns exactly the same markup as GenerateEmbeddedCode.
             // Subclasses override it to change portal output only.
-            string porvideoUrl = GenerateEmbeddedCode(videoUrl);
-
-            return porvideoUrl;
+            return GenerateEmbeddedCode(videoUrl);
         }
         #endregion
 
