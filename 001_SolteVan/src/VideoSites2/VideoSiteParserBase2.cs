@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using SolteVan.Helper;
 using SolteVan.Representations;
 using SolteVan.PortalParser;
 using System.Net;
@@ -681,8 +682,8 @@ namespace SolteVan.VideoSites2
                 embeddedUrl = "";
 
             string objectTag = "";
-            string width = "434";
-            string height = "336";
+            string width = StringConstants.sWidth;
+            string height = StringConstants.sHeight;
 
             // Placeholder {0} is the width, {1} is the height and {2} is the player URL. The URL
             // appears twice, once in the movie param and once in the embed src, and it is inserted
