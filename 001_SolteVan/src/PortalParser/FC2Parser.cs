@@ -546,14 +546,14 @@ namespace SolteVan.PortalParser
         {
             HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(address);
             httpWebRequest.CookieContainer = cookies;
-            string otjstr;
-            using (HttpWebResponse otj = (HttpWebResponse)httpWebRequest.GetResponse())
-            using (StreamReader otjReader = new StreamReader(otj.GetResponseStream()))
+            string responseText;
+            using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
-                otjstr = otjReader.ReadToEnd().ToString();
+                responseText = reader.ReadToEnd();
             }
 
-            return otjstr;
+            return responseText;
         }
 
         /// <summary>
@@ -590,12 +590,12 @@ namespace SolteVan.PortalParser
             Match pm = Regex.Match(videoUrl, "filepath=(?<Address>[^&]*)&((mid=(?<Midi>[^&]*)&)|(seek_filepath=[^&]*&)|(sec=[^&]*&)|(charger=[^&]*&)|(charge_second=[^&]*&)|(redirect=[^&]*&)|(oref=[^&]*&)|(cm=[^&]*&)|(payment=[^&]*&)|(mb_id=[^&]*&)|(chk_ns=[^&]*&)|(ci=[^&]*&)|(cdnt=(?<Time>[^&]*)&)|(cdnh=(?<Hash>[^&]*)&)|(err_code=[^&]*&)|(isadult=[^&]*&)|(count=[^&]*&)|(adreopen=[^&]*&)|(ad=[^&]*&))*");
             if (pm.Success)
             {
-                string otfileString = pm.Groups["Address"].Value;
+                string filePath = pm.Groups["Address"].Value;
                 string midi = pm.Groups["Midi"].Value;
                 string time = pm.Groups["Time"].Value;
                 string hash = pm.Groups["Hash"].Value;
 
-                string joinedstring = string.Format(@"{0}?mid={1}", otfileString, midi);
+                string joinedstring = string.Format(@"{0}?mid={1}", filePath, midi);
 
                 // px-time and px-hash are added only when cdnt or cdnh were present in the
                 // response.

@@ -112,11 +112,11 @@ namespace SolteVan.PortalParser
                             int nIndex = responseText.IndexOf(strSearchFor);
 
                             string End = @"\x26docid";
-                            string Z = responseText.Remove(0, nIndex + strSearchFor.Length);
-                            Z = Z.Substring(0, Z.IndexOf(End));
-                            Z = HttpUtility.UrlDecode(Z);
+                            string thumbnailUrl = responseText.Remove(0, nIndex + strSearchFor.Length);
+                            thumbnailUrl = thumbnailUrl.Substring(0, thumbnailUrl.IndexOf(End));
+                            thumbnailUrl = HttpUtility.UrlDecode(thumbnailUrl);
 
-                            vItem.ThumbnailUrl = Z;
+                            vItem.ThumbnailUrl = thumbnailUrl;
                         }
                         catch
                         { }

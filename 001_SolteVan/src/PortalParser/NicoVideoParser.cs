@@ -57,13 +57,13 @@ namespace SolteVan.PortalParser
                 temp.Protocols = ParserInformation.Protocols;
                 result.VideoItem = temp;
 
-                string idDashToken = null;
+                string videoId = null;
                 try
                 {
                     // Keeps only the text after the last slash, e.g. ".../watch/sm9" gives "sm9".
                     // With no slash, LastIndexOf returns -1, so nothing is removed and the whole
                     // URL is kept. A null URL throws, and that is caught here.
-                    idDashToken = searchResult.VideoPageURL.Remove(0, searchResult.VideoPageURL.LastIndexOf("/") + 1);
+                    videoId = searchResult.VideoPageURL.Remove(0, searchResult.VideoPageURL.LastIndexOf("/") + 1);
                 }
                 catch (Exception)
                 {
@@ -80,7 +80,7 @@ namespace SolteVan.PortalParser
                 // id inside next_url, {2} the password. Mail and password are URL-encoded so that
                 // characters like '&' or '+' in them cannot split the form fields.
                 fakeLoginData = String.Format("&mail={1}&next_url=%2Fwatch%2F{0}&password={2}", 
-                                               idDashToken, HttpUtility.UrlEncode(UserCredentials.Mail), HttpUtility.UrlEncode(UserCredentials.Password));
+                                               videoId, HttpUtility.UrlEncode(UserCredentials.Mail), HttpUtility.UrlEncode(UserCredentials.Password));
                 // The response text is discarded; this request is sent only for its side effect.
                 // The page load and the FLV lookup below run after it.
                 MakeRequestAndGetResponseText(fakeLoginUrl, 
@@ -105,11 +105,11 @@ namespace SolteVan.PortalParser
                     temp.Views = Regex.Match(itemAsString, videoViewsPattern).Groups["Views"].Value;
                     temp.PublishDate = Regex.Match(itemAsString, videoAddDatePattern).Groups["AddDate"].Value;
 
-                    if (!String.IsNullOrEmpty(idDashToken))
+                    if (!String.IsNullOrEmpty(videoId))
                     {
                         QueryString flvApiUrl = new QueryString();
                         flvApiUrl.Address = "http://flapi.nicovideo.jp/api/getflv";
-                        flvApiUrl.Data = String.Format("v={0}", idDashToken);
+                        flvApiUrl.Data = String.Format("v={0}", videoId);
                         string flvInfo = MakeRequestAndGetResponseText(flvApiUrl, 
                                                                        "Post", "application/x-www-form-urlencoded",
                                                                        ParserInformation.Encoding);

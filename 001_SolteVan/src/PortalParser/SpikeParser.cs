@@ -174,9 +174,9 @@ namespace SolteVan.PortalParser
 
                     string html = MakeRequestAndGetResponseText(queryString, "Get", "text/html", ParserInformation.Encoding);
 
-                    foreach (string qevu in regexPattern)
+                    foreach (string pattern in regexPattern)
                     {
-                        MatchCollection matchCollection = Regex.Matches(html, qevu);
+                        MatchCollection matchCollection = Regex.Matches(html, pattern);
                         match_count = matchCollection.Count;
                         if (match_count != 0)
                         {

@@ -330,7 +330,7 @@ namespace SolteVan.PortalParser
                     throw new Exception("The amount of results must be greater than 0.");
 
                 int page = 1;
-                int preBrankResultCount = wantedResultCount;
+                int remainingResultCount = wantedResultCount;
                 int addedItemsCountPerPage = 0;
                 string[] regPatternArray = getVideoSearchRegexPattern();
 
@@ -414,7 +414,7 @@ namespace SolteVan.PortalParser
 
                         // Items added by this pattern are subtracted from the number still wanted,
                         // and the next request asks for the following page.
-                        preBrankResultCount -= addedItemsCountPerPage;
+                        remainingResultCount -= addedItemsCountPerPage;
                         addedItemsCountPerPage = 0;
                         page++;
                     }
@@ -422,9 +422,9 @@ namespace SolteVan.PortalParser
                     // A page on which the last pattern finds nothing ends the loop, so an
                     // exhausted search never requests pages forever.
                     if (matchCount == 0)
-                        preBrankResultCount = 0;
+                        remainingResultCount = 0;
 
-                } while (preBrankResultCount > 0);
+                } while (remainingResultCount > 0);
             }
             catch (Exception Exception)
             {
@@ -464,7 +464,7 @@ namespace SolteVan.PortalParser
 
                 int page = 1;
                 int foundedItemsCount = 0;
-                int preBrankResultCount = resultCount;
+                int remainingResultCount = resultCount;
                 int addedItemsCountPerPage = 0;
                 string[] regPatternArray = getPlaylistSearchRegexPattern();
 
@@ -546,15 +546,15 @@ namespace SolteVan.PortalParser
                             }
                         }
 
-                        preBrankResultCount -= addedItemsCountPerPage;
+                        remainingResultCount -= addedItemsCountPerPage;
                         addedItemsCountPerPage = 0;
                         page++;
                     }
 
                     if (matchCount == 0)
-                        preBrankResultCount = 0;
+                        remainingResultCount = 0;
 
-                } while (preBrankResultCount > 0);
+                } while (remainingResultCount > 0);
 
             }
             catch (Exception Exception)

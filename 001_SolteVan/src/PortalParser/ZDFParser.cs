@@ -248,15 +248,15 @@ namespace SolteVan.PortalParser
                                             XmlNode xUrl = xFormat.SelectSingleNode("./url");
                                             if (xUrl != null)
                                             {
-                                                string balsUrl = xUrl.InnerText;
-                                                if (!string.IsNullOrEmpty(balsUrl))
+                                                string formatUrl = xUrl.InnerText;
+                                                if (!string.IsNullOrEmpty(formatUrl))
                                                 {
                                                     // A ".meta" address points to an XML file that holds
                                                     // the real stream address. Any other address is the
                                                     // stream itself.
-                                                    if (balsUrl.EndsWith(".meta"))
+                                                    if (formatUrl.EndsWith(".meta"))
                                                     {
-                                                        string xmlMetafileContent = MakeRequestAndGetResponseText(balsUrl, null, "Get", "text/xml", ParserInformation.Encoding);
+                                                        string xmlMetafileContent = MakeRequestAndGetResponseText(formatUrl, null, "Get", "text/xml", ParserInformation.Encoding);
                                                         if (!string.IsNullOrEmpty(xmlMetafileContent))
                                                         {
                                                             // Only the first default-stream-url element is used.
@@ -283,7 +283,7 @@ namespace SolteVan.PortalParser
                                                     }
                                                     else
                                                     {
-                                                        info.Url = balsUrl;
+                                                        info.Url = formatUrl;
                                                         // Despite its name this holds only the extension,
                                                         // for example ".mp4" for ".../clip.mp4".
                                                         string videoFileName = Path.GetExtension(info.Url);
