@@ -563,14 +563,14 @@ namespace SolteVan.PortalParser
         /// </summary>
         private string getMimi(string upid)
         {
-            MD5 mimi = new MD5CryptoServiceProvider();
+            MD5 md5 = new MD5CryptoServiceProvider();
 
 
             // Encoding.Default depends on the machine's code page. For an ASCII upid this does not
             // change the bytes.
             byte[] b = Encoding.Default.GetBytes(upid + "_MIMI_SALT_PLACEHOLDER");
             
-            byte[] result = mimi.ComputeHash(b);
+            byte[] result = md5.ComputeHash(b);
 
             // BitConverter gives "AB-CD-..." in uppercase. The dashes are removed and the text is
             // lowercased to get plain hex.

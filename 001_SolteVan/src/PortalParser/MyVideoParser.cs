@@ -703,8 +703,8 @@ namespace SolteVan.PortalParser
             {
                 var uri = new Uri(url);
                 var isSite = ParserInformation.Addresses.Contains(uri.Host);
-                var regexPattern = Regex.IsMatch(url, "/playlist/");
-                return isSite && regexPattern;
+                var isPlaylistPath = Regex.IsMatch(url, "/playlist/");
+                return isSite && isPlaylistPath;
             }
             catch (Exception)
             {

@@ -260,7 +260,7 @@ namespace SolteVan.PortalParser
 
                 int pageNo = 1;
                 int restCount = wantedResultCount;
-                int failCounter = 0;
+                int addedCount = 0;
                 string[] Patterns = getVideoSearchRegexPattern();
 
                 string Message = String.Empty;
@@ -343,7 +343,7 @@ namespace SolteVan.PortalParser
                                 {
                                     Result.Videos.Add(Video);
                                     OnVideoSearchItemAdded(new ParserVideoSearchItemAddedEventArgs2(Video));
-                                    failCounter++;
+                                    addedCount++;
                                 }
 
                                 Message.Replace(Matches[MatchCounter].Value, String.Empty);
@@ -351,8 +351,8 @@ namespace SolteVan.PortalParser
 
                             // restCount falls only by the items actually added on this page, so
                             // refused items make the loop request more pages.
-                            restCount -= failCounter;
-                            failCounter = 0;
+                            restCount -= addedCount;
+                            addedCount = 0;
                             pageNo++;
                         }
                     }

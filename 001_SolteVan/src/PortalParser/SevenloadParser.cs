@@ -462,7 +462,7 @@ namespace SolteVan.PortalParser
                 int playlistCount = 0;
                 int index = resultCount;
                 string html;
-                string[] vidSearchPattern = this.getPlaylistSearchRegexPattern();
+                string[] playlistSearchPatterns = this.getPlaylistSearchRegexPattern();
                 int playlistPerRegex = 0;
 
                 this.OnPlaylistSearchStarted(new ParserPlaylistSearchStartedEventArgs2());
@@ -472,7 +472,7 @@ namespace SolteVan.PortalParser
 
                     var queryString = this.getPlaylistSearchQueryString(searchTerm, currentPage, resultCount);
                     html = this.MakeRequestAndGetResponseText(queryString, "Get", "text/html", ParserInformation.Encoding);
-                    foreach (string regexPattern in vidSearchPattern)
+                    foreach (string regexPattern in playlistSearchPatterns)
                     {
                         MatchCollection matches = Regex.Matches(html, regexPattern);
 
@@ -744,9 +744,9 @@ namespace SolteVan.PortalParser
             // The hdOnly=1 query data is sent only for HD searches.
             var firstAddress = string.Format("{0}/search/{1}/videos/grid/most-relevant/{2}", base.ParserInformation.BaseAddress, HttpUtility.UrlEncode(searchTerm), pageNumberOrOffset);
 
-            var number = SearchHDOnly ? "hdOnly=1" : "";
+            var data = SearchHDOnly ? "hdOnly=1" : "";
 
-            var queryString = new QueryString(firstAddress, number);
+            var queryString = new QueryString(firstAddress, data);
 
             return queryString;
         }
@@ -796,8 +796,8 @@ namespace SolteVan.PortalParser
             {
                 var uri = new Uri(url);
                 bool hostFound = ParserInformation.Addresses.Contains(uri.Host);
-                bool searchTermFound = url.Contains("playlists") && !url.Contains("item");
-                return hostFound && searchTermFound;
+                bool isPlaylistPath = url.Contains("playlists") && !url.Contains("item");
+                return hostFound && isPlaylistPath;
             }
             catch (Exception)
             {
@@ -813,10 +813,10 @@ namespace SolteVan.PortalParser
         private string GetPlaylistID(string Text)
         {
             string Ret = string.Empty;
-            MatchCollection VideoItemIDMatches = Regex.Matches(Text, "/playlists/(?<PlaylistID>[^/]*)/");
-            if (VideoItemIDMatches.Count > 0)
+            MatchCollection playlistIdMatches = Regex.Matches(Text, "/playlists/(?<PlaylistID>[^/]*)/");
+            if (playlistIdMatches.Count > 0)
             {
-                Ret = VideoItemIDMatches[0].Groups["PlaylistID"].Value;
+                Ret = playlistIdMatches[0].Groups["PlaylistID"].Value;
             }
             return Ret;
         }

@@ -361,9 +361,8 @@ namespace SolteVan.PortalParser
             resultList.SearchTerm = searchTerm;
             resultList.SearchHQOnly = SearchHDOnly;
 
-            // Despite its name, stopTime is the start time. Every recorded Duration is measured
-            // from it.
-            DateTime stopTime = DateTime.Now;
+            // Every recorded Duration is measured from the start time.
+            DateTime startTime = DateTime.Now;
 
             try {
                 if (!ParserInformation.Active && !IsCheckMode) {
@@ -414,7 +413,7 @@ namespace SolteVan.PortalParser
                             // The count check runs before the next item is built, so the list
                             // never grows past wantedResultCount.
                             if (resultList.Videos.Count == wantedResultCount) {
-                                resultList.Duration = DateTime.Now - stopTime;
+                                resultList.Duration = DateTime.Now - startTime;
                                 OnVideoSearchSuccessfullEnded(new ParserVideoSearchSuccessfullEndedEventArgs2(resultList));
                                 return resultList;
                             }
@@ -424,7 +423,7 @@ namespace SolteVan.PortalParser
                             // The shared cancel flag is reset here so the next search starts
                             // uncancelled.
                             if (CancelVideoSearch || searchArgs.Cancel) {
-                                resultList.Duration = DateTime.Now - stopTime;
+                                resultList.Duration = DateTime.Now - startTime;
                                 CancelVideoSearch = false;
                                 OnVideoSearchStopped(new ParserVideoSearchStoppedEventArgs2(resultList));
                                 return resultList;
@@ -449,7 +448,7 @@ namespace SolteVan.PortalParser
                             // repeating a page, so the search ends successfully with what it has.
                             // This relies on how VideoSearchResultItem2 defines equality.
                             if (resultList.Videos.Contains(searchResult)) {
-                                resultList.Duration = DateTime.Now - stopTime;
+                                resultList.Duration = DateTime.Now - startTime;
                                 OnVideoSearchSuccessfullEnded(new ParserVideoSearchSuccessfullEndedEventArgs2(resultList));
                                 return resultList;
                             }
@@ -484,7 +483,7 @@ namespace SolteVan.PortalParser
                 resultList.Exception = ex;
             }
 
-            resultList.Duration = DateTime.Now - stopTime;
+            resultList.Duration = DateTime.Now - startTime;
 
             if (resultList.Exception == null) {
                 OnVideoSearchSuccessfullEnded(new ParserVideoSearchSuccessfullEndedEventArgs2(resultList));

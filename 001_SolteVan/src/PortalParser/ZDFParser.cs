@@ -284,10 +284,9 @@ namespace SolteVan.PortalParser
                                                     else
                                                     {
                                                         info.Url = formatUrl;
-                                                        // Despite its name this holds only the extension,
-                                                        // for example ".mp4" for ".../clip.mp4".
-                                                        string videoFileName = Path.GetExtension(info.Url);
-                                                        if (videoFileName.Contains(".mp4"))
+                                                        // Only the extension, for example ".mp4" for ".../clip.mp4".
+                                                        string extension = Path.GetExtension(info.Url);
+                                                        if (extension.Contains(".mp4"))
                                                         {
                                                             //.flv must be set even if there is a .mp4 because the file extension is used for the save dialogbox. 
                                                             info.Extension = ".flv";
@@ -381,9 +380,8 @@ namespace SolteVan.PortalParser
                     throw new Exception("The amount of results must be greater than 0.");
                 }
 
-                // Despite its name this is an item offset, for example 0, then 10 after a first
-                // page of 10 hits.
-                int Page = 0;
+                // An item offset, for example 0, then 10 after a first page of 10 hits.
+                int offset = 0;
                 int remainingResultCount = wantedResultCount;
                 string responsetext;
 
@@ -433,7 +431,7 @@ namespace SolteVan.PortalParser
                     
                     // wantedResultCount is passed as "results", but this portal's query does not
                     // use it.
-                    QueryString queryString = getVideoSearchQueryString(searchTerm, Page, wantedResultCount, SearchHDOnly);
+                    QueryString queryString = getVideoSearchQueryString(searchTerm, offset, wantedResultCount, SearchHDOnly);
 
                     responsetext = MakeRequestAndGetResponseText(queryString, "Get", "text/html", ParserInformation.Encoding);
                     foreach (string pattern in patternCollection)
@@ -508,7 +506,7 @@ namespace SolteVan.PortalParser
                             // Only accepted items reduce the remaining count, while the offset
                             // moves by all matched items.
                             remainingResultCount -= addedCount;
-                            Page += forEachCount;
+                            offset += forEachCount;
                         }
                     }
 
