@@ -348,25 +348,25 @@ namespace iCon
             {
             }
 
-            int  nHours;
-            int  nMinutes;
             int  nSeconds;
+            int  nMinutes;
+            int  nHours;
 
             if (lDuration > 0)
             {
                 // 1/10000000秒単位を秒単位にする
                 lDuration = lDuration / 10000000;
 
-                nHours = (int)lDuration;
-                nMinutes = nHours / 60;
-                nHours = nHours % 60;
-                nSeconds = nMinutes / 60;
+                nSeconds = (int)lDuration;
+                nMinutes = nSeconds / 60;
+                nSeconds = nSeconds % 60;
+                nHours = nMinutes / 60;
                 nMinutes = nMinutes % 60;
 
                 // ***:**:**の形式にセットする
-                String tempHours = string.Format("{0:D2}", nSeconds);
+                String tempHours = string.Format("{0:D2}", nHours);
                 String tempMinutes = string.Format("{0:D2}", nMinutes);
-                String tempSeconds = string.Format("{0:D2}", nHours);
+                String tempSeconds = string.Format("{0:D2}", nSeconds);
 
                 this.sFileDuration = tempHours + " : " + tempMinutes + " : " + tempSeconds;
                 // 全ての再生時間を秒単位にセットする
