@@ -72,7 +72,7 @@ namespace iCon
         [return: MarshalAs(UnmanagedType.Interface)]
         private static extern object CoGetClassObject([In, MarshalAs(UnmanagedType.LPStruct)] Guid rclsid, BatchEncoder.CLSCTX dwClsContext, IntPtr pServerInfo, [In, MarshalAs(UnmanagedType.LPStruct)] Guid riid);
 
-        private ctrlConvertVideo mainWindow;
+        private ctrlConvertVideo convertVideoPage;
 
         /// <summary>
         /// Every call on this object is wrapped in an empty catch, so engine failures are silent.
@@ -92,7 +92,7 @@ namespace iCon
         #region old but working
         public void AddVideoFile(ctrlConvertVideo ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
         {
-            mainWindow = ctrl;
+            convertVideoPage = ctrl;
 
             // outputpath must end with a separator. For example, "C:\\Out\\" + "clip" + "." +
             // "mp4" gives "C:\\Out\\clip.mp4".
@@ -138,7 +138,7 @@ namespace iCon
 
         public void AddVideoDVD(ctrlConvertVideo ctrl, string inputpath, int title, string outputpath, double start, double stop, int langIndex, int subpicIndex, string filename, string fileextension, string profilestring, double cutstart, double cutstop)
         {
-            mainWindow = ctrl;
+            convertVideoPage = ctrl;
 
             string outputfile = outputpath + filename + "." + fileextension;
             FileInfo fi = new FileInfo(outputfile);

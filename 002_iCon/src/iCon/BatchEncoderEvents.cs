@@ -32,49 +32,49 @@ namespace iCon
 
         private void oBatchEncoder_OnEncStart()
         {
-            if (mainWindow.CheckAccess())
+            if (convertVideoPage.CheckAccess())
             {
                 OnBatchEncoderStart();
             }
             else
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStartEventHandler(oBatchEncoder_OnEncStart));
+                convertVideoPage.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStartEventHandler(oBatchEncoder_OnEncStart));
             }
         }
 
         private void oBatchEncoder_OnEncProgress(int iPercent, string sOutputFile)
         {
-            if (mainWindow.CheckAccess())
+            if (convertVideoPage.CheckAccess())
             {
-                mainWindow.OnConvertProgress(iPercent, sOutputFile);
+                convertVideoPage.OnConvertProgress(iPercent, sOutputFile);
             }
             else
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncProgressEventHandler(oBatchEncoder_OnEncProgress), iPercent, sOutputFile);
+                convertVideoPage.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncProgressEventHandler(oBatchEncoder_OnEncProgress), iPercent, sOutputFile);
             }
         }
 
         private void oBatchEncoder_OnEncStop()
         {
-            if (mainWindow.CheckAccess())
+            if (convertVideoPage.CheckAccess())
             {
-                mainWindow.OnConvertStop();
+                convertVideoPage.OnConvertStop();
             }
             else
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStopEventHandler(oBatchEncoder_OnEncStop));
+                convertVideoPage.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStopEventHandler(oBatchEncoder_OnEncStop));
             }
         }
 
         private void oBatchEncoder_OnEncError(int hrCode, string strDescription)
         {
-            if (mainWindow.CheckAccess())
+            if (convertVideoPage.CheckAccess())
             {
                 OnBatchEncoderError(hrCode, strDescription);
             }
             else
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncErrorEventHandler(oBatchEncoder_OnEncError), hrCode, strDescription);
+                convertVideoPage.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncErrorEventHandler(oBatchEncoder_OnEncError), hrCode, strDescription);
             }
         }
     }

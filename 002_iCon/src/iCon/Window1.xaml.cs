@@ -899,7 +899,7 @@ namespace iCon {
 
         private void mainMenu_Help_Click(object sender, RoutedEventArgs e) {
             string sAppPath = AppDomain.CurrentDomain.BaseDirectory;
-            Process PdfReader = new Process();
+            Process helpProcess = new Process();
             System.IO.DirectoryInfo dirInfo = new DirectoryInfo(sAppPath);
             FileInfo[] aFilesInPath = dirInfo.GetFiles("*.chm");
             String sDocPath = null;
@@ -913,9 +913,9 @@ namespace iCon {
                 return;
             }
 
-            PdfReader.StartInfo.FileName = sAppPath + sDocPath;
+            helpProcess.StartInfo.FileName = sAppPath + sDocPath;
             try {
-                PdfReader.Start();
+                helpProcess.Start();
             }
             catch {
                 //--File not found

@@ -496,7 +496,7 @@ namespace iCon
         {
             // the same logarithmic mapping of the 0..100 slider as on the video page
             int iVol = (int)mainWindow.slider.Value;
-            double dVol = 10 * Math.Log((double)iVol / (double)100.0);
+            double dVol = 10 * Math.Log((double)iVol / 100.0);
             if (dVol < -100.0)
             {
                 dVol = -100.0;

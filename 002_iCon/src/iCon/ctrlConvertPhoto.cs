@@ -257,8 +257,7 @@ namespace iCon
                 if (item.Id == nPropertyId)
                 {
                     //   return the data
-                    string TmpString = System.Text.Encoding.Default.GetString(item.Value).Replace("\0", "");
-                    return TmpString;
+                    return System.Text.Encoding.Default.GetString(item.Value).Replace("\0", "");
                 }
             }
             //   return BLANK
@@ -830,7 +829,7 @@ namespace iCon
                         break;
                 }
 
-                bool bImgColor = false;
+                bool bKeepSize = false;
 
                 bool bBorderStretch = (bool)radioStretchBorder.IsChecked;
                 bool bBorderCut = (bool)radioCutBorder.IsChecked;
@@ -843,7 +842,7 @@ namespace iCon
                     , iOutHeight
                     , imgFormat
                     , m_nPseudoProgress
-                    , bImgColor
+                    , bKeepSize
                     , bBorderBlack
                     , bBorderCut
                     , bBorderStretch

@@ -880,7 +880,7 @@ namespace iCon
             // Kept so the player's download button adds the clip being played, even if the list
             // selection changes.
             sCurPlayerUrl = sFile;
-            string sFlvUrl = "http://www.webplayer.example/microsites/mytubeflowplayer/flowplayer.php?width=430&height=330&autoplay=true&controls=true&logo=false&playlist=false&url=";
+            string sPlayerPageUrl = "http://www.webplayer.example/microsites/mytubeflowplayer/flowplayer.php?width=430&height=330&autoplay=true&controls=true&logo=false&playlist=false&url=";
             // The return value is kept, but playback is attempted either way with whatever address
             // the finder holds.
             bUrlFound = ThumbFlvFinder.GetFLVVideoUrl(sCurPlayerUrl);
@@ -888,7 +888,7 @@ namespace iCon
             // The clip address is passed as the last query parameter of the player page. It has to
             // be URL-encoded so its own ? and & are not read as the player's parameters.
             sFLVVideoUrl = System.Web.HttpUtility.UrlEncode(sFLVVideoUrl, System.Text.Encoding.ASCII);
-            string sRealFLVVideoUrl = sFlvUrl + sFLVVideoUrl;
+            string sRealFLVVideoUrl = sPlayerPageUrl + sFLVVideoUrl;
             try
             {
                 // A malformed combined address throws in the Uri constructor. The player overlay

@@ -643,8 +643,7 @@ using Freedb2;
             xmlResizeMode = xmlProfileRoot.SelectSingleNode("m_CmFile/eResizeMode/@dwUserChoice");
             try
             {
-                int dummyInt32Value = 2; // letterbox mode
-                xmlResizeMode.Value = dummyInt32Value.ToString();
+                xmlResizeMode.Value = "2"; // letterbox mode
             }
             catch
             {
@@ -1370,8 +1369,8 @@ using Freedb2;
             if (isCss)
             {
                 XmlNode xmlMessageNode = xmlMessageRoot.SelectSingleNode("/iCon/Messages/@TXT_CSS");
-                wndMessage crashMessage = new wndMessage(xmlMessageNode.Value);
-                crashMessage.ShowDialog();
+                wndMessage cssMessage = new wndMessage(xmlMessageNode.Value);
+                cssMessage.ShowDialog();
                 return;
             }
 
@@ -1421,10 +1420,10 @@ using Freedb2;
             }
 
             // auto select main title
-            VideoDVDListData.VideoDVDListItem dummyItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iMainIndex];
+            VideoDVDListData.VideoDVDListItem mainTitleItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iMainIndex];
             // Only the main title is checked after loading. All other titles and chapters start
             // unchecked.
-            dummyItem.IsSelected = true;
+            mainTitleItem.IsSelected = true;
             // show titles of main title             
             try
             {
@@ -1434,11 +1433,11 @@ using Freedb2;
                 // unchanged.
                 if ((listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iMainIndex + 1].Visibility == Visibility.Visible)
                 {
-                    dummyItem.TitleNode = "+";
+                    mainTitleItem.TitleNode = "+";
                 }
                 else
                 {
-                    dummyItem.TitleNode = "-";
+                    mainTitleItem.TitleNode = "-";
                 }
             }
             catch
@@ -1447,17 +1446,17 @@ using Freedb2;
             // The chapter rows of a title follow it directly in the list, at title index + 1 ... +
             // iNumberOfChapters. This loop depends on that layout and toggles their row
             // Visibility, which the item container style binds.
-            for (int i = 0; i < dummyItem.iNumberOfChapters; ++i)
+            for (int i = 0; i < mainTitleItem.iNumberOfChapters; ++i)
             {
-                VideoDVDListData.VideoDVDListItem titleItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iMainIndex + i + 1];
+                VideoDVDListData.VideoDVDListItem chapterItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iMainIndex + i + 1];
 
-                if (titleItem.Visibility == Visibility.Visible)
+                if (chapterItem.Visibility == Visibility.Visible)
                 {
-                    titleItem.Visibility = Visibility.Collapsed;
+                    chapterItem.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    titleItem.Visibility = Visibility.Visible;
+                    chapterItem.Visibility = Visibility.Visible;
                 }
             }
             // finally select main title    
@@ -1482,9 +1481,9 @@ using Freedb2;
                 return;
             }
             int iSelectedIndex = listViewVideoDVD.SelectedIndex;
-            VideoDVDListData.VideoDVDListItem dummyItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iSelectedIndex];
+            VideoDVDListData.VideoDVDListItem selectedTitleItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iSelectedIndex];
 
-            if (dummyItem.iNumberOfChapters <= 0)
+            if (selectedTitleItem.iNumberOfChapters <= 0)
             {
                 // no chapters in selected DVD title
                 return;
@@ -1497,11 +1496,11 @@ using Freedb2;
                 // first child row. A missing next row throws and leaves the sign unchanged.
                 if ((listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iSelectedIndex + 1].Visibility == Visibility.Visible)
                 {
-                    dummyItem.TitleNode = "+";
+                    selectedTitleItem.TitleNode = "+";
                 }
                 else
                 {
-                    dummyItem.TitleNode = "-";
+                    selectedTitleItem.TitleNode = "-";
                 }
             }
             catch
@@ -1509,7 +1508,7 @@ using Freedb2;
             }
 
             // show titles of main title             
-            for (int i = 0; i < dummyItem.iNumberOfChapters; ++i)
+            for (int i = 0; i < selectedTitleItem.iNumberOfChapters; ++i)
             {
                 // This assumes the same layout as when the disc was loaded: chapters sit directly
                 // after their title row.
@@ -1884,13 +1883,13 @@ using Freedb2;
             // check target path
             DirectoryInfo info = new DirectoryInfo(TextboxConvertPath.Text);
             XmlNode xmlMessageNode = null;
-            wndMessage doneMessage = null;
+            wndMessage errorMessage = null;
             if (!info.Exists)
             {
                 xmlMessageNode = xmlMessageRoot.SelectSingleNode("/iCon/Messages/@TXT_INVALID_PATH");
 
-                doneMessage = new wndMessage(xmlMessageNode.Value);
-                doneMessage.ShowDialog();
+                errorMessage = new wndMessage(xmlMessageNode.Value);
+                errorMessage.ShowDialog();
                 return;
             }
 
@@ -1920,8 +1919,8 @@ using Freedb2;
             if (iTotalItems <= 0)
             {
                 xmlMessageNode = xmlMessageRoot.SelectSingleNode("/iCon/Messages/@TXT_NO_ENTRYS");
-                doneMessage = new wndMessage(xmlMessageNode.Value);
-                doneMessage.ShowDialog();
+                errorMessage = new wndMessage(xmlMessageNode.Value);
+                errorMessage.ShowDialog();
                 return;
             }
 
@@ -1999,11 +1998,11 @@ using Freedb2;
         private void ConvertFileList()
         {
             // find first selected item in list
-            bool iFoundItem = false;
+            bool bFoundItem = false;
             // This skips unchecked rows starting at iCurConvertIndex. It stops at the first
-            // checked row or at the end of the list. iFoundItem is never set, so only the breaks
+            // checked row or at the end of the list. bFoundItem is never set, so only the breaks
             // leave the loop.
-            while (!iFoundItem)
+            while (!bFoundItem)
             {
                 //
                 // level out the scroll index
@@ -2121,10 +2120,10 @@ using Freedb2;
         private void ConvertDVDList()
         {
             // find first selected item in list
-            bool iFoundItem = false;
+            bool bFoundItem = false;
             // This skips unchecked rows in the same way as the file list. Collapsed chapter rows
             // are still visited and are converted if checked.
-            while (!iFoundItem)
+            while (!bFoundItem)
             {
                 //
                 // level out the scroll index
@@ -2290,8 +2289,7 @@ using Freedb2;
             string sFileName = outputfile.Remove(0, outputfile.LastIndexOf("\\") + 1);
             // iSelectedCur has already been increased for the item now running, so it is 1-based.
             // The first item shows "1 / n".
-            int iCurentItemIndex = iSelectedCur;
-            txtConvertFile.Text = iCurentItemIndex + " / " + iSelectedAll + ", " + sFileName;
+            txtConvertFile.Text = iSelectedCur + " / " + iSelectedAll + ", " + sFileName;
             txtConvertFormat.Text = comboFormat.Text;
             string sAudioStereo = "";
             xmlMessageNode = xmlMessageRoot.SelectSingleNode("/iCon/Globals/@TXT_STEREO");
@@ -2892,7 +2890,7 @@ using Freedb2;
             // This maps the 0..100 slider to a logarithmic level: 10 * ln(v / 100). A value of 100
             // gives 0, 50 gives about -6.93, and 10 gives about -23.03. A value of 0 gives
             // negative infinity, which the clamp below catches.
-            double dVol = 10 * Math.Log((double)iVol / (double)100.0);
+            double dVol = 10 * Math.Log((double)iVol / 100.0);
             // Clamping keeps a zero or very low slider value at a finite floor of -100 before it
             // is scaled.
             if (dVol < -100.0)
