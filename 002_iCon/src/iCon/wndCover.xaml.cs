@@ -66,11 +66,11 @@ namespace iCon
                     // IndexOf followed by Items[] yields the selected object itself. The as cast
                     // gives null if the object is of another type.
                     int nListPos = mainWindow.ucConvertAudio.listViewAudioFiles.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioFiles.SelectedItems[0]);
-                    AudioFileListData.AudioFileListItem cComPtr2 = mainWindow.ucConvertAudio.listViewAudioFiles.Items[nListPos] as AudioFileListData.AudioFileListItem;
-                    cmpFileName  = cComPtr2.FileName;
-                    cmpTrackTitle = cComPtr2.MetaTitle;
-                    cmpArtist = cComPtr2.MetaArtist;
-                    cmpAlbum = cComPtr2.MetaAlbum;
+                    AudioFileListData.AudioFileListItem selItem = mainWindow.ucConvertAudio.listViewAudioFiles.Items[nListPos] as AudioFileListData.AudioFileListItem;
+                    cmpFileName  = selItem.FileName;
+                    cmpTrackTitle = selItem.MetaTitle;
+                    cmpArtist = selItem.MetaArtist;
+                    cmpAlbum = selItem.MetaAlbum;
                 }
 
                 if (mainWindow.ucConvertAudio.listViewAudioCD.IsVisible == true)
@@ -81,11 +81,11 @@ namespace iCon
 
                     
                     int nListPos = mainWindow.ucConvertAudio.listViewAudioCD.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioCD.SelectedItems[0]);
-                    AudioFileListData.AudioFileListItem cComPtr2 = mainWindow.ucConvertAudio.listViewAudioCD.Items[nListPos] as AudioFileListData.AudioFileListItem;
-                    cmpFileName = cComPtr2.FileName;
-                    cmpTrackTitle = cComPtr2.MetaTitle;
-                    cmpArtist = cComPtr2.MetaArtist;
-                    cmpAlbum = cComPtr2.MetaAlbum;
+                    AudioFileListData.AudioFileListItem selItem = mainWindow.ucConvertAudio.listViewAudioCD.Items[nListPos] as AudioFileListData.AudioFileListItem;
+                    cmpFileName = selItem.FileName;
+                    cmpTrackTitle = selItem.MetaTitle;
+                    cmpArtist = selItem.MetaArtist;
+                    cmpAlbum = selItem.MetaAlbum;
                 }
 
                 if (mainWindow.ucConvertAudio.listViewAudioDVD.IsVisible == true)
@@ -96,11 +96,11 @@ namespace iCon
 
                     
                     int nListPos = mainWindow.ucConvertAudio.listViewAudioDVD.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioDVD.SelectedItems[0]);
-                    VideoDVDListData.VideoDVDListItem cComPtr2 = mainWindow.ucConvertAudio.listViewAudioDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
-                    cmpFileName = cComPtr2.FileName;
-                    cmpTrackTitle = cComPtr2.MetaTitle;
-                    cmpArtist = cComPtr2.MetaArtist;
-                    cmpAlbum = cComPtr2.MetaAlbum;
+                    VideoDVDListData.VideoDVDListItem selItem = mainWindow.ucConvertAudio.listViewAudioDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
+                    cmpFileName = selItem.FileName;
+                    cmpTrackTitle = selItem.MetaTitle;
+                    cmpArtist = selItem.MetaArtist;
+                    cmpAlbum = selItem.MetaAlbum;
                 }
             }
             else
@@ -114,11 +114,11 @@ namespace iCon
 
                     
                     int nListPos = mainWindow.ucConvertVideo.listViewVideoFiles.Items.IndexOf(mainWindow.ucConvertVideo.listViewVideoFiles.SelectedItems[0]);
-                    VideoFileListData.VideoFileListItem cComPtr2 = mainWindow.ucConvertVideo.listViewVideoFiles.Items[nListPos] as VideoFileListData.VideoFileListItem;
-                    cmpFileName = cComPtr2.FileName;
-                    cmpTrackTitle = cComPtr2.MetaTitle;
-                    cmpArtist = cComPtr2.MetaArtist;
-                    cmpAlbum = cComPtr2.MetaAlbum;
+                    VideoFileListData.VideoFileListItem selItem = mainWindow.ucConvertVideo.listViewVideoFiles.Items[nListPos] as VideoFileListData.VideoFileListItem;
+                    cmpFileName = selItem.FileName;
+                    cmpTrackTitle = selItem.MetaTitle;
+                    cmpArtist = selItem.MetaArtist;
+                    cmpAlbum = selItem.MetaAlbum;
 
                 }
 
@@ -130,11 +130,11 @@ namespace iCon
 
                     
                     int nListPos = mainWindow.ucConvertVideo.listViewVideoDVD.Items.IndexOf(mainWindow.ucConvertVideo.listViewVideoDVD.SelectedItems[0]);
-                    VideoDVDListData.VideoDVDListItem cComPtr2 = mainWindow.ucConvertVideo.listViewVideoDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
-                    cmpFileName = cComPtr2.FileName;
-                    cmpTrackTitle = cComPtr2.MetaTitle;
-                    cmpArtist = cComPtr2.MetaArtist;
-                    cmpAlbum = cComPtr2.MetaAlbum;
+                    VideoDVDListData.VideoDVDListItem selItem = mainWindow.ucConvertVideo.listViewVideoDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
+                    cmpFileName = selItem.FileName;
+                    cmpTrackTitle = selItem.MetaTitle;
+                    cmpArtist = selItem.MetaArtist;
+                    cmpAlbum = selItem.MetaAlbum;
                 }
             }
 
@@ -360,9 +360,9 @@ namespace iCon
                         for (int i = 0; i < j; i++)
                         {
                             int nListPos = mainWindow.ucConvertAudio.listViewAudioFiles.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioFiles.SelectedItems[i]);
-                            AudioFileListData.AudioFileListItem cComPtr2 = mainWindow.ucConvertAudio.listViewAudioFiles.Items[nListPos] as AudioFileListData.AudioFileListItem;
+                            AudioFileListData.AudioFileListItem selItem = mainWindow.ucConvertAudio.listViewAudioFiles.Items[nListPos] as AudioFileListData.AudioFileListItem;
 
-                            cComPtr2.CoverLink = cmpFileLink;
+                            selItem.CoverLink = cmpFileLink;
                         }
                     }
 
@@ -375,9 +375,9 @@ namespace iCon
                         for (int i = 0; i < j; i++)
                         {
                             int nListPos = mainWindow.ucConvertAudio.listViewAudioCD.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioCD.SelectedItems[i]);
-                            AudioFileListData.AudioFileListItem cComPtr2 = mainWindow.ucConvertAudio.listViewAudioCD.Items[nListPos] as AudioFileListData.AudioFileListItem;
+                            AudioFileListData.AudioFileListItem selItem = mainWindow.ucConvertAudio.listViewAudioCD.Items[nListPos] as AudioFileListData.AudioFileListItem;
 
-                            cComPtr2.CoverLink = cmpFileLink;
+                            selItem.CoverLink = cmpFileLink;
                         }
                     }
 
@@ -390,9 +390,9 @@ namespace iCon
                         for (int i = 0; i < j; i++)
                         {
                             int nListPos = mainWindow.ucConvertAudio.listViewAudioDVD.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioDVD.SelectedItems[i]);
-                            VideoDVDListData.VideoDVDListItem cComPtr2 = mainWindow.ucConvertAudio.listViewAudioDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
+                            VideoDVDListData.VideoDVDListItem selItem = mainWindow.ucConvertAudio.listViewAudioDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
 
-                            cComPtr2.CoverLink = cmpFileLink;
+                            selItem.CoverLink = cmpFileLink;
                         }
                     }
                 }
@@ -408,9 +408,9 @@ namespace iCon
                         for (int i = 0; i < j; i++)
                         {
                             int nListPos = mainWindow.ucConvertVideo.listViewVideoFiles.Items.IndexOf(mainWindow.ucConvertVideo.listViewVideoFiles.SelectedItems[i]);
-                            VideoFileListData.VideoFileListItem cComPtr2 = mainWindow.ucConvertVideo.listViewVideoFiles.Items[nListPos] as VideoFileListData.VideoFileListItem;
+                            VideoFileListData.VideoFileListItem selItem = mainWindow.ucConvertVideo.listViewVideoFiles.Items[nListPos] as VideoFileListData.VideoFileListItem;
 
-                            cComPtr2.CoverLink = cmpFileLink;
+                            selItem.CoverLink = cmpFileLink;
                         }
                     }
 
@@ -423,9 +423,9 @@ namespace iCon
                         for (int i = 0; i < j; i++)
                         {
                             int nListPos = mainWindow.ucConvertVideo.listViewVideoDVD.Items.IndexOf(mainWindow.ucConvertVideo.listViewVideoDVD.SelectedItems[i]);
-                            VideoDVDListData.VideoDVDListItem cComPtr2 = mainWindow.ucConvertVideo.listViewVideoDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
+                            VideoDVDListData.VideoDVDListItem selItem = mainWindow.ucConvertVideo.listViewVideoDVD.Items[nListPos] as VideoDVDListData.VideoDVDListItem;
 
-                            cComPtr2.CoverLink = cmpFileLink;
+                            selItem.CoverLink = cmpFileLink;
                         }
                     }
                 }
