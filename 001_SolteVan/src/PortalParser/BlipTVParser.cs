@@ -85,37 +85,37 @@ namespace SolteVan.PortalParser
                 {
                     string ID = m.Groups["ID"].Value;
                     string actionUrl = string.Format("{0}/rss/flash/{1}", base.ParserInformation.BaseAddress, ID);
-                    string json = MakeRequestAndGetResponseText(actionUrl, null, "Get", "text/html", ParserInformation.Encoding);
-                    if (!string.IsNullOrEmpty(json))
+                    string feed = MakeRequestAndGetResponseText(actionUrl, null, "Get", "text/html", ParserInformation.Encoding);
+                    if (!string.IsNullOrEmpty(feed))
                     {
-                        Match matchThumbnail = Regex.Match(json, videoItemThumbnailUrlPattern);
+                        Match matchThumbnail = Regex.Match(feed, videoItemThumbnailUrlPattern);
                         if (matchThumbnail.Success)
                         {
                             item.ThumbnailUrl = matchThumbnail.Groups["ThumbnailUrl"].Value;
                         }
-                        Match matchAddDate = Regex.Match(json, videoItemAddDatePattern);
+                        Match matchAddDate = Regex.Match(feed, videoItemAddDatePattern);
                         if (matchAddDate.Success)
                         {
                             item.PublishDate = matchAddDate.Groups["AddDate"].Value;
                         }
-                        Match matchTitle = Regex.Match(json, videoItemTitlePattern);
+                        Match matchTitle = Regex.Match(feed, videoItemTitlePattern);
                         if (matchTitle.Success)
                         {
                             item.Title = prepareString(matchTitle.Groups["Title"].Value);
                         }
-                        Match matchUser = Regex.Match(json, videoItemUserNamePattern);
+                        Match matchUser = Regex.Match(feed, videoItemUserNamePattern);
                         if (matchUser.Success)
                         {
                             item.Publisher = prepareString(matchUser.Groups["UserName"].Value);
                         }
-                        Match matchDescription = Regex.Match(json, videoItemDecriptionPattern);
+                        Match matchDescription = Regex.Match(feed, videoItemDecriptionPattern);
                         if (matchDescription.Success)
                         {
                             item.Description = prepareString(matchDescription.Groups["Description"].Value);
                         }
                         // Always returns a list, empty when the feed has no keywords element.
-                        item.Tags = getTagList(json);
-                        MatchCollection matchMediaInformation = Regex.Matches(json, videoItemMediaInformationPattern);
+                        item.Tags = getTagList(feed);
+                        MatchCollection matchMediaInformation = Regex.Matches(feed, videoItemMediaInformationPattern);
                         if (matchMediaInformation.Count > 0)
                         {
                             foreach (Match matchMedia in matchMediaInformation)

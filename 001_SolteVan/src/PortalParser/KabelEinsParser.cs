@@ -195,7 +195,7 @@ namespace SolteVan.PortalParser
 
                 // The call passes a null body with a GET request and decodes the response with the
                 // portal's configured encoding.
-                string xmlResponse = MakeRequestAndGetResponseText(
+                string html = MakeRequestAndGetResponseText(
                     searchResult.VideoPageURL,
                     null,
                     "Get",
@@ -208,7 +208,7 @@ namespace SolteVan.PortalParser
                 #region parse the response
 
                 Match title = Regex.Match(
-                    xmlResponse,
+                    html,
                     titlePattern
                     );
 
@@ -218,7 +218,7 @@ namespace SolteVan.PortalParser
                 }
 
                 Match description = Regex.Match(
-                    xmlResponse,
+                    html,
                     descriptionPattern
                     );
                 if (description.Success)
@@ -229,7 +229,7 @@ namespace SolteVan.PortalParser
                 }
 
                 Match thumbnailUrl = Regex.Match(
-                    xmlResponse,
+                    html,
                     thumbnailUrlPattern
                     );
 
@@ -239,7 +239,7 @@ namespace SolteVan.PortalParser
                 }
 
                 Match publishDate = Regex.Match(
-                    xmlResponse,
+                    html,
                     publishDatePattern
                     );
 
@@ -252,7 +252,7 @@ namespace SolteVan.PortalParser
                 // each other in that order. Without this fragment no address can be built, which
                 // counts as a parsing error.
                 Match downloadFilenameMatch = Regex.Match(
-                    xmlResponse,
+                    html,
                     downloadFilenameIdentifierPattern
                     );
 
@@ -273,7 +273,7 @@ namespace SolteVan.PortalParser
                         #region get the duration
 
                         Match durationMatch = Regex.Match(
-                            xmlResponse,
+                            html,
                             durationPattern
                             );
                         if (durationMatch.Success)

@@ -294,8 +294,8 @@ namespace SolteVan.PortalParser
                 }
 
                 int currentPage = 1;
-                // index holds how many results are still wanted. Only accepted items reduce it.
-                int index = wantedResultCount;
+                // How many results are still wanted. Only accepted items reduce it.
+                int remainingResultCount = wantedResultCount;
                 string html;
                 string[] VideoSearchRegexPattern = this.getVideoSearchRegexPattern();
                 int validHits = 0;
@@ -379,7 +379,7 @@ namespace SolteVan.PortalParser
                             }
 
                             // A listener may veto an item. Vetoed items are skipped and do not
-                            // count toward index.
+                            // count toward remainingResultCount.
                             var beforeItemAddedEventArgs = new BeforeParserVideoSearchItemAddedEventArgs2(videoSearchItem, videoProfile.Videos.Count);
                             this.OnBeforeVideoSearchItemAdded(beforeItemAddedEventArgs);
                             if (!beforeItemAddedEventArgs.Cancel)
@@ -390,7 +390,7 @@ namespace SolteVan.PortalParser
                             }
                             html.Replace(matches[i].Value, string.Empty);
                         }
-                        index -= validHits;
+                        remainingResultCount -= validHits;
                         validHits = 0;
                         // The page number advances once per pattern, not once per request. With
                         // the single pattern returned here this amounts to one page per loop.
@@ -402,10 +402,10 @@ namespace SolteVan.PortalParser
                     // fewer results than wanted were found.
                     if (count == 0)
                     {
-                        index = 0;
+                        remainingResultCount = 0;
                     }
 
-                } while (index > 0);
+                } while (remainingResultCount > 0);
             }
             catch (Exception exception)
             {
@@ -460,7 +460,7 @@ namespace SolteVan.PortalParser
 
                 int currentPage = 1;
                 int playlistCount = 0;
-                int index = resultCount;
+                int remainingResultCount = resultCount;
                 string html;
                 string[] playlistSearchPatterns = this.getPlaylistSearchRegexPattern();
                 int playlistPerRegex = 0;
@@ -540,15 +540,15 @@ namespace SolteVan.PortalParser
                                 playlistCount++;
                             }
                         }
-                        index -= playlistPerRegex;
+                        remainingResultCount -= playlistPerRegex;
                         playlistPerRegex = 0;
                         currentPage++;
                     }
                     if (count == 0)
                     {
-                        index = 0;
+                        remainingResultCount = 0;
                     }
-                } while (index > 0);
+                } while (remainingResultCount > 0);
             }
             catch (Exception exception)
             {

@@ -234,7 +234,7 @@ namespace SolteVan.PortalParser
                 int pageNumber = 1;
                 // This counts the results still needed; it drops by the number of items added from
                 // each page's matches.
-                int resultForCurrentPage = wantedResultCount;
+                int remainingResultCount = wantedResultCount;
                 string[] regexPatterns = this.getVideoSearchRegexPattern();
                 int currentResultCount = 0;
 
@@ -349,17 +349,17 @@ namespace SolteVan.PortalParser
                         
                         // Pages are counted per pattern, so with a single pattern the page number
                         // goes up by one for each request.
-                        resultForCurrentPage -= currentResultCount;
+                        remainingResultCount -= currentResultCount;
                         currentResultCount = 0;
                         pageNumber++;
                     }
 
                     // Stop search as no further result could be found
                     if (matchesCountInPages == 0)
-                        resultForCurrentPage = 0;
+                        remainingResultCount = 0;
 
                     // No further results to search?
-                    if (resultForCurrentPage <= 0)
+                    if (remainingResultCount <= 0)
                         break;
                 }
             }
