@@ -24,7 +24,7 @@ namespace SolteVan
         private static volatile ParserSettings _Instance;
 
         // URLs
-        private const string DEFAULT_PORTALDEFINITIONS_UPDATE_URL = "http://www.portal-updates.example/PortalDefinitions.xml";
+        private const string DEFAULT_PORTALDEFINITIONS_UPDATE_URL = "https://www.portal-updates.example/PortalDefinitions.xml";
 
         // Local Files
         private const string PORTALDEFINITIONSFILENAME = "PortalDefinitions.xml";

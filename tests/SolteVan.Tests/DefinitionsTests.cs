@@ -58,6 +58,35 @@ namespace SolteVan.Tests
             }
         }
 
+        /// <summary>
+        /// Both loaders ask the update servers for new definitions over HTTPS only, so what they save
+        /// and load can't be altered on the way.
+        /// </summary>
+        [Fact]
+        public void DefinitionsUpdatesAreAskedForOverHttps()
+        {
+            StringWriter log = new StringWriter();
+            TestEnvironment.Server.Log = log;
+            string path = Path.Combine(TestEnvironment.DefinitionsFolder, "PortalDefinitions.xml");
+            try
+            {
+                foreach (Func<bool> load in new Func<bool>[] { new VideoSites2Core().Init, new ParserSettings().LoadSettings })
+                {
+                    File.Delete(path);
+                    Assert.True(load());
+                }
+                Func<string> requests = () => { lock (log) { return log.ToString(); } };
+                System.Threading.SpinWait.SpinUntil(() => requests().Contains("https://www.portal-updates.example/"), 5000);
+                Assert.Contains("GET https://www.updates.example/PortalDefinitions.xml", requests());
+                Assert.Contains("GET https://www.portal-updates.example/PortalDefinitions.xml", requests());
+                Assert.DoesNotContain("GET http://", requests());
+            }
+            finally
+            {
+                TestEnvironment.Server.Log = null;
+            }
+        }
+
         [Fact]
         public void PortalIsResolvedByItsUrl()
         {

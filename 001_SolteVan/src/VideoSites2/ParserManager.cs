@@ -13,7 +13,7 @@ namespace SolteVan.VideoSites2
 {
     public class ParserManager : IDictionary<String, VideoSiteParserBase2>
     {
-        private const string DEFAULT_PORTALDEFINITIONS_UPDATE_URL = "http://www.updates.example/PortalDefinitions.xml";
+        private const string DEFAULT_PORTALDEFINITIONS_UPDATE_URL = "https://www.updates.example/PortalDefinitions.xml";
         private const string PORTALDEFINITIONSFILENAME = "PortalDefinitions.xml";
         private const int leaseDownloadTime = 30;
         private const string developerPortalDefinitionExtension = ".devxml";
