@@ -12,7 +12,7 @@ namespace SolteVanWatcher
     /// </summary>
     public class CVideoSitesFinder
     {
-        string urlIni = "http://www.ralbevel.example/software/iconvert.ini";
+        string urlIni = "https://www.ralbevel.example/software/iconvert.ini";
         string sIniID = "SolteVan";
 
         public void CheckVideoSitesDLL(string sAppManufacturer, string sAppName)

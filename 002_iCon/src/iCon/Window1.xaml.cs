@@ -138,7 +138,7 @@ namespace iCon {
 
         //--Other Member Variables
 
-        private string sUpdateINI = "http://www.ralbevel.example/software/iconvert.ini";
+        private string sUpdateINI = "https://www.ralbevel.example/software/iconvert.ini";
         private string sUpdatePID;
         public  string sAPPINSTALL_VERSION = null;
         public  string sCurLicenseKey = null;
