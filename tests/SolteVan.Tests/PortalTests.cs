@@ -97,6 +97,19 @@ namespace SolteVan.Tests
             Assert.NotEmpty(item.VideoItem.Videos);
         }
 
+        /// <summary>Arte's hits embed the player of their own video, /v/{id} with the id from the page address.</summary>
+        [Fact]
+        public void ArteSearchHitsEmbedTheirOwnVideo()
+        {
+            VideoSites2Core core = new VideoSites2Core();
+            Assert.True(core.Init());
+
+            VideoSearchResult2 result = core.SearchVideosByPortal("Arte", "sleepy", 2, false);
+
+            Assert.Equal("Sleepy Cat", Assert.Single(result.Videos).Title);
+            Assert.Contains("src=\"http://videos.arte.tv/v/1003\"", result.Videos[0].EmbeddedCode);
+        }
+
         /// <summary>
         /// The term reaches the portal whole: an '&amp;' in it must not cut it short to "dog ", which
         /// would list the dog entries, as no catalogue entry holds the whole term.

@@ -55,12 +55,14 @@ namespace SolteVan.PortalParser
             string Duration = "Duration";
             string ThumbnailUrl = "ThumbnailUrl";
             string Description = "Description";
+            string VideoID = "VideoID";
 
             List<string> patterns = new List<string>();
             // One pattern matches the complete markup of a result entry. Any change in the
             // portal's layout between the heading and the teaser text makes the whole entry fail
-            // to match.
-            patterns.Add("<h[\\d]*>\\s*<a\\s*href=\"(?<" + VideoPageUrl + ">[^\"]*)\">(?<" + Title + ">[^<]*)</a>\\s*</h2>\\s*<p>\\s*(?<" + AddDate + ">[^<]*)</p>\\s*<p\\s*class=\"views\">(?<" + Views + ">[^\\s]*)[^<]*</p>\\s*<div\\s*class=\"rateContainer\">\\s*(<div\\s*class=\"[^\"]*\">\\s*<a>\\s*</a>\\s*</div>\\s*)*</div>\\s*</div>\\s*<div\\s*class=\"video\">\\s*<div\\s*class=\"thumbnailContainer\">\\s*<div[^>]*>\\s*<img[^>]*>\\s*<img[^>]*>\\s*</div>\\s*<div\\s*class=\"duration_thumbnail\">(?<" + Duration + ">[^<]*)</div>\\s*<a\\s*href=\"[^\"]*\">\\s*<img\\s*alt=\"[^\"]*\"\\s*class=\"thumbnail\"\\s*width=\"[^\"]*\"\\s*height=\"[^\"]*\"\\s*src=\"(?<" + ThumbnailUrl + ">[^\"]*)\"\\s*/>\\s*</a>\\s*<div\\s*class=\"videoHover\">\\s*<p\\s*class=\"teaserText\">(?<" + Description + ">[^<]*)</p>\\s*</div>\\s*</div>");
+            // to match. The video ID for the embedded player is the last part of the page's file
+            // name, after its last '-'.
+            patterns.Add("<h[\\d]*>\\s*<a\\s*href=\"(?<" + VideoPageUrl + ">[^\"]*?(?<" + VideoID + ">[^\"/.\\-]*)(\\.html)?)\">(?<" + Title + ">[^<]*)</a>\\s*</h2>\\s*<p>\\s*(?<" + AddDate + ">[^<]*)</p>\\s*<p\\s*class=\"views\">(?<" + Views + ">[^\\s]*)[^<]*</p>\\s*<div\\s*class=\"rateContainer\">\\s*(<div\\s*class=\"[^\"]*\">\\s*<a>\\s*</a>\\s*</div>\\s*)*</div>\\s*</div>\\s*<div\\s*class=\"video\">\\s*<div\\s*class=\"thumbnailContainer\">\\s*<div[^>]*>\\s*<img[^>]*>\\s*<img[^>]*>\\s*</div>\\s*<div\\s*class=\"duration_thumbnail\">(?<" + Duration + ">[^<]*)</div>\\s*<a\\s*href=\"[^\"]*\">\\s*<img\\s*alt=\"[^\"]*\"\\s*class=\"thumbnail\"\\s*width=\"[^\"]*\"\\s*height=\"[^\"]*\"\\s*src=\"(?<" + ThumbnailUrl + ">[^\"]*)\"\\s*/>\\s*</a>\\s*<div\\s*class=\"videoHover\">\\s*<p\\s*class=\"teaserText\">(?<" + Description + ">[^<]*)</p>\\s*</div>\\s*</div>");
             return patterns.ToArray();
         }
 
