@@ -234,6 +234,9 @@ namespace iCon
     {
       if (m_convertDialog.CheckAccess())
       {
+        // A save that failed is shown before the run goes on with the next file.
+        if (e.Error != null)
+          new wndMessage(e.Error.Message).ShowDialog();
         m_convertDialog.OnConvertStop();
       }
       else
